@@ -1,4 +1,3 @@
-using ExcInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +13,6 @@ using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Microsoft.Win32;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using CommonUtil;
 
 namespace ExchBGCS
 {

@@ -5,7 +5,7 @@ using System.Data.SQLite;
 using System.Windows.Forms;
 using System.IO;
 using System.Globalization;
-using ExcMailAuditCS;
+using ExchMailAuditCS;
 namespace ExchBGCS
 {
     public partial class ExchangeAuditOffice365 : IDisposable

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security;
 using System.Globalization;
 using System.IO;
-using ExchBGCS.Settings;
 using CommonLicenseMgrCs;
 
 namespace ExchBGCS

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using ExcMailAuditCS;
+using ExchMailAuditCS;
 using System.Threading;
 using System.ComponentModel;
 using System.Reflection;

@@ -9,7 +9,7 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Data;
 
-using ExcMailAudit;
+using ExchMailAuditCS;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 
 namespace ExchBGCS

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Management.Automation;
 using Newtonsoft.Json;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using CommonLicenseMgrCS;
+using CommonLicenseMgrCs;
 using ExchMailAuditCS;
 using System.Net.Http;
 using System.Linq;
-using static ExchBGCS.DBManager;
 using System.Data.SQLite;
 using System.Globalization;
 
@@ -15,8 +14,6 @@ namespace ExchBGCS
 {
     public partial class ExchangeAuditOffice365 : IDisposable
     {
-        private SourceDomainInfo m_sourceDomainInfo { get; set; }
-        ErrorAndLog m_errorAndLog { get; set; }
         public void AuditExchangeOffice365()
         {
             ExchangeAuditFinishEventArgs audEvtArgs;
