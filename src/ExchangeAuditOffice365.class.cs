@@ -243,6 +243,7 @@ namespace ExchBGCS
                                         objCMailBoxAuditLogList.m_strSendOnBehalfOfUserSmtp = strSendOnBehalfOfUserSmtp;
                                         objCMailBoxAuditLogList.m_strDestMailboxOwnerUPN = strDestMailboxOwnerUPN;
                                         objCMailBoxAuditLogList.m_strMailboxOwnerUPN = strMailboxOwnerUPN;
+                                        objCMailBoxAuditLogListList.Add(objCMailBoxAuditLogList);
 
                                     }
                                 }

@@ -7,7 +7,7 @@ dotnet build ExchBGCS.slnx -nologo -v q || { echo "0 passed, 1 failed"; exit 1; 
 runner=tests/bin/Debug/net48/runner
 work=$(mktemp -d)
 # The registry and HOME of this run alone: nothing of the machine's is read or written.
-export MONO_REGISTRY_PATH="$work/registry" HOME="$work/home"
+export MONO_REGISTRY_PATH="$work/registry" HOME="$work/home" programdata="$work/"
 mkdir -p "$HOME"
 xvfb-run -a mono "$runner/xunit.console.exe" "$runner/ExchBGCS.Tests.dll" -noshadow -noappdomain 2>&1 | tee "$work/out.txt"
 summary=$(grep -E 'Total: [0-9]+' "$work/out.txt" | tail -n 1)

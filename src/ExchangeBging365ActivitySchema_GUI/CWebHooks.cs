@@ -152,7 +152,7 @@ namespace ExchBGCS
                 public CSqlLiteHandler(string strTanentId)
                 {
                     string strDestinationPath = Application.ExecutablePath;
-                    int ind=strDestinationPath.LastIndexOf('\\');
+                    int ind=strDestinationPath.LastIndexOf(Path.DirectorySeparatorChar);
                     strDestinationPath = strDestinationPath.Substring(0, ind);
                     if(strDestinationPath[strDestinationPath.Length-1] !='\\')
                     {

@@ -346,7 +346,7 @@ namespace ExchBGCS
             public CSqlLiteHandlerResolveUserId(string strTanentId)
             {
                 string TempPath = Application.ExecutablePath;
-                int Index = TempPath.LastIndexOf('\\');
+                int Index = TempPath.LastIndexOf(Path.DirectorySeparatorChar);
                 TempPath = TempPath.Substring(0, Index);
 
                 if (TempPath[TempPath.Length - 1] != '\\')

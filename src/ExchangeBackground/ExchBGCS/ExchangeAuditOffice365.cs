@@ -226,7 +226,7 @@ namespace ExchBGCS
                 {
                     foreach (var auditLogObject in PSObjColl)
                     {
-                        if (isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.SelectedOnly)
+                        if (isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.All)
                         {
                             AuditO365Result aoResult = new AuditO365Result();
                             aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();

@@ -504,7 +504,7 @@ namespace ExchBGCS
                                 }
                                 if (mailboxListSel[i] == strupn)
                                 {
-                                    MbMatchedList.Add(strdisplayname);
+                                    MbMatchedList.Add(strupn);
                                 }
                             }
                         }
@@ -551,7 +551,7 @@ namespace ExchBGCS
 
                                 if (mailboxListSel[i] == strupn)
                                 {
-                                    MbMatchedList.Add(strdisplayname);
+                                    MbMatchedList.Add(strupn);
                                 }
                             }
                         }
