@@ -152,14 +152,14 @@ namespace ExchBGCS
                 strPath = strPath + "\\";
 
             string strAppPath = Directory.GetParent(strPath).Parent.FullName.ToString();
-            strCommonPath = strAppPath + "\\" + strCommonPath;
+            strCommonPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             if (!Directory.Exists(strCommonPath))
             {
                 Directory.CreateDirectory(strCommonPath);
             }
 
-            objAuditFinishDataMBA.SourceDomainInfo.BackupDumpFilePath = strCommonPath + "\\" + strFileName + ".xml";
+            objAuditFinishDataMBA.SourceDomainInfo.BackupDumpFilePath = (strCommonPath + "\\" + strFileName + ".xml").Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             try
             {
@@ -194,7 +194,7 @@ namespace ExchBGCS
 
                         string strAppPath = Directory.GetParent(strPath).Parent.FullName.ToString();
                         string strCommonPath = strDomainName + "(Exchange Online)\\DT_INST_FAILD_MBA\\";
-                        string strFinalPath = strAppPath + "\\" + strCommonPath;
+                        string strFinalPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
                         /// Check For Exhchange Installation Failed Folder
                         if (Directory.Exists(strFinalPath))
@@ -277,7 +277,7 @@ namespace ExchBGCS
                             string strPath = Assembly.GetEntryAssembly().Location;
                             if (!strPath.EndsWith("\\"))
                                 strPath = strPath + "\\";
-                            if (Directory.Exists(Directory.GetParent(strPath).Parent.FullName + "\\" + strDomain + "(Exchange Online)"))
+                            if (Directory.Exists((Directory.GetParent(strPath).Parent.FullName + "\\" + strDomain + "(Exchange Online)").Replace('\\', System.IO.Path.DirectorySeparatorChar)))
                             {
                                 /// lock Under processing queue for thread safety
                                 lock (m_DomainsUnderProcessingQueue)
@@ -412,14 +412,14 @@ namespace ExchBGCS
                 strPath = strPath + "\\";
 
             string strAppPath = Directory.GetParent(strPath).Parent.FullName.ToString();
-            strCommonPath = strAppPath + "\\" + strCommonPath;
+            strCommonPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             if (!Directory.Exists(strCommonPath))
             {
                 Directory.CreateDirectory(strCommonPath);
             }
 
-            objAuditFinishData.SourceDomainInfo.BackupDumpFilePath = strCommonPath + "\\" + strFileName + ".xml";
+            objAuditFinishData.SourceDomainInfo.BackupDumpFilePath = (strCommonPath + "\\" + strFileName + ".xml").Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             try
             {
@@ -454,7 +454,7 @@ namespace ExchBGCS
 
                         string strAppPath = Directory.GetParent(strPath).Parent.FullName;
                         string strCommonPath = strDomainName + "(Exchange Online)\\DT_INST_FAILD\\";
-                        string strFinalPath = strAppPath.ToString() + "\\" + strCommonPath;
+                        string strFinalPath = (strAppPath.ToString() + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
                         /// Check For Exhchange Installation Failed Folder
                         if (Directory.Exists(strFinalPath))
@@ -535,7 +535,7 @@ namespace ExchBGCS
                                 if (!Path.EndsWith("\\"))
                                     Path = Path + "\\";
 
-                                if (Directory.Exists(Directory.GetParent(Path).Parent.FullName + "\\" + strDomain + "(Exchange Online)"))
+                                if (Directory.Exists((Directory.GetParent(Path).Parent.FullName + "\\" + strDomain + "(Exchange Online)").Replace('\\', System.IO.Path.DirectorySeparatorChar)))
                                 {
                                     /// Get No. Of MB
                                     long MB = 0;

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Microsoft.IdentityModel.Clients.ActiveDirectory;
+using Xunit;
+
+namespace ExchBGCS.Tests
+{
+    public class AdminAuditTests
+    {
+        [Fact]
+        public void AdminRecordsOfTheFeedBecomeAuditDataAndADump()
+        {
+            Office365StandIn.EnsureStarted();
+            AuditHarness.Reset(Office365StandIn.Domain);
+            AuditHarness harness = new AuditHarness();
+            harness.Run(Office365StandIn.DomainInfo());
+
+            ExchangeAuditFinishEventArgs done = Assert.Single(harness.Admin);
+            Assert.True(done.Success, done.ErrorString);
+            AuditO365Result mailbox = Assert.Single(done.AuditDataList, r => r.CmdletName == "Set-Mailbox");
+            Assert.Equal("Mailbox", mailbox.ObjectClass);
+            Assert.Equal("Properties Modified", mailbox.Operation);
+            Assert.Equal("Alice Admin", mailbox.ObjectPath);
+            Assert.Equal("True", mailbox.CommandletParameter["Hide from address Lists"]);
+            Assert.Contains("Custom Attribute 1", mailbox.CommandletParameter.Keys);
+            AuditO365Result owners = Assert.Single(done.AuditDataList, r => r.Operation == "Owner Modified");
+            Assert.Equal("alice;bob", owners.CommandletParameter["Owners"]);
+            AuditO365Result state = Assert.Single(done.AuditDataList, r => r.CmdletName == "Set-TransportRule" && r.CommandletParameter.ContainsKey("State"));
+            Assert.Equal("Disabled", state.Operation);
+            Assert.DoesNotContain(done.AuditDataList, r => r.Identity == "Carol Clerk");   // system's own change
+
+            string dump = Assert.Single(Directory.GetFiles(AuditHarness.DumpFolder(Office365StandIn.Domain, "DT_INST_FAILD"), "*.xml"));
+            XmlDocument xml = new XmlDocument();
+            xml.Load(dump);
+            Assert.Equal(done.AuditDataList.Count, xml.SelectNodes("/AuditData/AuditInfo").Count);
+            Assert.Equal("Owner Modified", xml.SelectSingleNode("/AuditData/AuditInfo[CmdletName='Set-DistributionGroup' and Operation='Owner Modified']/Operation").InnerText);
+
+            harness.Run(Office365StandIn.DomainInfo());
+            Assert.Empty(harness.Admin[1].AuditDataList);
+        }
+
+        [Fact]
+        public void WrongSecretEndsTheAuditUnsuccessfully()
+        {
+            Office365StandIn.EnsureStarted();
+            TokenCache.DefaultShared.Clear();
+            AuditHarness harness = new AuditHarness();
+            harness.Run(Office365StandIn.DomainInfo(secret: "not-the-secret"));
+            ExchangeAuditFinishEventArgs done = Assert.Single(harness.Admin);
+            Assert.False(done.Success);
+            Assert.Contains("AADSTS7000215", done.ErrorString);
+        }
+    }
+}
