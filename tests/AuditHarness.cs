@@ -49,9 +49,10 @@ namespace ExchBGCS.Tests
             return Path.Combine(Path.GetDirectoryName(programFolder), domain + "(Exchange Online)", folder);
         }
 
-        /// <summary>Forgets the content ids that RetrieveContent cached for a domain, and the domain's old dumps.</summary>
+        /// <summary>Forgets what earlier audits of a domain left: cached content ids, registry values, dumps.</summary>
         public static void Reset(string domain)
         {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(Common.RegistryDefaultExchDomainsList + "\\" + domain, false);
             File.Delete(Path.GetDirectoryName(Application.ExecutablePath) + "\\ProcessedDb\\" + domain + "Audit.Exchange.exch");
             foreach (string folder in new[] { "DT_INST_FAILD", "DT_INST_FAILD_MBA" })
                 if (Directory.Exists(DumpFolder(domain, folder)))

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace ExchBGCS.Tests
+{
+    public class MailboxAccessAuditTests
+    {
+        static List<AuditO365Result> Audit(string domain, MailboxesToAuditSelectionRule rule, params string[] selected)
+        {
+            Office365StandIn.EnsureStarted();
+            AuditHarness.Reset(domain);
+            SourceDomainInfo info = Office365StandIn.DomainInfo(domain);
+            info.MailboxesToAuditSelectionRule = rule;
+            info.MailboxesToAudit = selected.ToList();
+            AuditHarness harness = new AuditHarness();
+            harness.Run(info);
+            Assert.All(harness.Mailbox, e => Assert.True(e.Success, e.ErrorString));
+            // the last event is MailboxAccessAudit's: both sources through the selection rule
+            return harness.Mailbox.Last().AuditDataListMBA;
+        }
+
+        static string[] Subjects(List<AuditO365Result> data) =>
+            data.Select(r => r.Operation + " " + r.ActionPerformedOn).OrderBy(s => s).ToArray();
+
+        [Fact]
+        public void AllMailboxesKeepBothSourcesAndOnlyAuditedOperations()
+        {
+            List<AuditO365Result> data = Audit(Office365StandIn.Domain, MailboxesToAuditSelectionRule.AllMailboxes);
+            Assert.Equal(new[] { "HardDelete Alice Admin", "MoveToDeletedItems Carol Clerk", "SendAs Bob Builder", "Update Alice Admin", "Update Bob Builder" }, Subjects(data));
+
+            AuditO365Result update = data.Single(r => r.Operation == "Update" && r.ActionPerformedOn == "Alice Admin");
+            Assert.Equal("Bob Builder", update.ActionPerformedBy);
+            Assert.Contains("Updated Attribute Details", update.What);
+            Assert.Contains("Subject : Board minutes", update.What);
+            Assert.Contains("Logon Type : Delegate", update.What);
+            AuditO365Result delete = data.Single(r => r.Operation == "HardDelete");
+            Assert.Contains("Subject : Quarterly budget", delete.What);
+            Assert.Equal("Admin", delete.LogonType);
+            Assert.Equal("outlook.exe", data.Single(r => r.Operation == "MoveToDeletedItems").ToolUsed);
+
+            // a second run finds the same records again, and leaves them out
+            AuditHarness again = new AuditHarness();
+            again.Run(Office365StandIn.DomainInfo());
+            Assert.Empty(again.Mailbox.Last().AuditDataListMBA);
+        }
+
+        [Fact]
+        public void SelectedOnlyKeepsTheSelectedMailboxes()
+        {
+            List<AuditO365Result> data = Audit("fabrikam-selected.onmicrosoft.com", MailboxesToAuditSelectionRule.SelectedOnly, "alice@fabrikam.onmicrosoft.com", "");
+            Assert.Equal(new[] { "HardDelete Alice Admin", "Update Alice Admin" }, Subjects(data));
+        }
+
+        [Fact]
+        public void AllButExcludingSelectedLeavesTheSelectedMailboxesOut()
+        {
+            List<AuditO365Result> data = Audit("fabrikam-excluding.onmicrosoft.com", MailboxesToAuditSelectionRule.AllButExcludingSelected, "alice@fabrikam.onmicrosoft.com");
+            Assert.Equal(new[] { "MoveToDeletedItems Carol Clerk", "SendAs Bob Builder", "Update Bob Builder" }, Subjects(data));
+        }
+    }
+}
