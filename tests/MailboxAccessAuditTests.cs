@@ -38,6 +38,7 @@ namespace ExchBGCS.Tests
             Assert.Contains("Subject : Quarterly budget", delete.What);
             Assert.Equal("Admin", delete.LogonType);
             Assert.Equal("outlook.exe", data.Single(r => r.Operation == "MoveToDeletedItems").ToolUsed);
+            Assert.NotEmpty(System.IO.Directory.GetFiles(AuditHarness.DumpFolder(Office365StandIn.Domain, "DT_INST_FAILD_MBA"), "*.xml"));
 
             // a second run finds the same records again, and leaves them out
             AuditHarness again = new AuditHarness();
