@@ -21,24 +21,8 @@ namespace ExchBGCS.Tests
         static int Start()
         {
             string folder = TestPaths.NewScratchFolder();
-            ProcessStartInfo start = new ProcessStartInfo("dotnet")
-            {
-                Arguments = "\"" + Path.Combine(TestPaths.RepoFolder, "stubs/Office365/bin/Debug/net10.0/Office365.dll") + "\" --tenant \""
-                    + Path.Combine(TestPaths.RepoFolder, "tests/data/tenant.json") + "\" --ca-dir \"" + folder + "\"",
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            Process server = Process.Start(start);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
-            string line = server.StandardOutput.ReadLine();
-            if (line == null || !line.StartsWith("listening on "))
-                throw new InvalidOperationException("Office365 stand-in did not start: " + line);
-            int port = int.Parse(line.Substring("listening on ".Length));
-            new System.Threading.Thread(() =>
-            {
-                for (string request; (request = server.StandardOutput.ReadLine()) != null;)
-                    File.AppendAllText(Path.Combine(folder, "office365.log"), request + "\n");
-            }) { IsBackground = true }.Start();
+            int port = TestPaths.StartStandIn("Office365", "--tenant \"" + Path.Combine(TestPaths.RepoFolder, "tests/data/tenant.json")
+                + "\" --ca-dir \"" + folder + "\"", Path.Combine(folder, "office365.log"));
 
             ProcessStartInfo trust = new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(folder, "ca.pem") + "\"") { UseShellExecute = false };
             using (Process certSync = Process.Start(trust))

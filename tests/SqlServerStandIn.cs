@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -20,19 +19,9 @@ namespace ExchBGCS.Tests
 
         static string Start()
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet")
-            {
-                Arguments = "\"" + Path.Combine(TestPaths.RepoFolder, "stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll") + "\" --data \""
-                    + TestPaths.NewScratchFolder() + "\" --login " + Login + " --password " + Password,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            Process server = Process.Start(start);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
-            string line = server.StandardOutput.ReadLine();
-            if (line == null || !line.StartsWith("listening on "))
-                throw new InvalidOperationException("SQL Server stand-in did not start: " + line);
-            return "127.0.0.1," + line.Substring("listening on ".Length);
+            string folder = TestPaths.NewScratchFolder();
+            int port = TestPaths.StartStandIn("SqlServer", "--data \"" + folder + "\" --login " + Login + " --password " + Password, Path.Combine(folder, "sqlserver.log"));
+            return "127.0.0.1," + port;
         }
 
         /// <summary>A licensed domain whose audit database is on the stand-in, with its registry key as the console leaves it.</summary>

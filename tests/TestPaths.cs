@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace ExchBGCS.Tests
@@ -32,6 +33,30 @@ namespace ExchBGCS.Tests
                 Directory.CreateDirectory(to + dir.Substring(from.Length));
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
                 File.Copy(file, to + file.Substring(from.Length));
+        }
+    
+        /// <summary>
+        /// Starts stubs/NAME (stopped when the tests end) and gives its port, from its first line "listening on N";
+        /// what it prints after that goes to the file log.
+        /// </summary>
+        public static int StartStandIn(string name, string arguments, string log)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(RepoFolder, "stubs", name, "bin/Debug/net10.0", name + ".dll") + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            Process server = Process.Start(start);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
+            string line = server.StandardOutput.ReadLine();
+            if (line == null || !line.StartsWith("listening on "))
+                throw new InvalidOperationException(name + " stand-in did not start: " + line);
+            new System.Threading.Thread(() =>
+            {
+                for (string request; (request = server.StandardOutput.ReadLine()) != null;)
+                    File.AppendAllText(log, request + "\n");
+            }) { IsBackground = true }.Start();
+            return int.Parse(line.Substring("listening on ".Length));
         }
     }
 }
