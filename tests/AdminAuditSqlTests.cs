@@ -91,7 +91,11 @@ namespace ExchBGCS.Tests
             Store(info, Change("Set-Mailbox", "Mailbox", "Carol Clerk", "yesterday-ish", "Office", "Oslo"),
                 Change("Set-Mailbox", "Mailbox", "Dan Driver", Ago(0.1), "Office", "Lima"));
             Assert.Equal("Dan Driver", SqlServerStandIn.Rows(database, "SELECT LIdentity FROM VK_LEP_EXCH_AUDIT").Single()[0]);
-            Assert.False(File.Exists(info.BackupDumpFilePath));
+            // the dump is kept for the record that failed, and for it alone
+            System.Xml.XmlDocument dump = new System.Xml.XmlDocument();
+            dump.Load(info.BackupDumpFilePath);
+            Assert.Equal("Carol Clerk", dump.SelectSingleNode("/AuditData/AuditInfo/Identity").InnerText);
+            Assert.Single(dump.SelectNodes("/AuditData/AuditInfo").Cast<System.Xml.XmlNode>());
         }
 
         [Fact]

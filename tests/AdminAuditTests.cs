@@ -42,6 +42,43 @@ namespace ExchBGCS.Tests
         }
 
         [Fact]
+        public void AProcessedIdsCacheThatCannotOpenLeavesTheAuditRunning()
+        {
+            Office365StandIn.EnsureStarted();
+            AuditHarness.Reset(Office365StandIn.Domain);
+            string cache = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\ProcessedDb\\" + Office365StandIn.Domain + "Audit.Exchange.exch";
+            Directory.CreateDirectory(cache);   // a folder where the cache file should be
+            try
+            {
+                AuditHarness harness = new AuditHarness();
+                harness.Run(Office365StandIn.DomainInfo());
+                ExchangeAuditFinishEventArgs done = Assert.Single(harness.Admin);
+                Assert.True(done.Success, done.ErrorString);
+                Assert.Contains(done.AuditDataList, r => r.CmdletName == "Set-Mailbox");
+            }
+            finally
+            {
+                Directory.Delete(cache);
+            }
+        }
+
+        [Fact]
+        public void ExcludedMailboxesAreLeftOutAndAnEmptyExclusionLeavesAllIn()
+        {
+            Office365StandIn.EnsureStarted();
+            SourceDomainInfo info = Office365StandIn.DomainInfo();
+            info.MailboxesToAuditSelectionRule = MailboxesToAuditSelectionRule.AllButExcludingSelected;
+            foreach (string[] excluded in new[] { new[] { "Alice Admin", "Bob Builder" }, new string[0] })
+            {
+                AuditHarness.Reset(info.DomainName);
+                info.MailboxesToAudit = excluded.ToList();
+                AuditHarness harness = new AuditHarness();
+                harness.Run(info);
+                Assert.Equal(excluded.Length == 0, Assert.Single(harness.Admin).AuditDataList.Any(r => r.CmdletName == "Set-Mailbox"));
+            }
+        }
+
+        [Fact]
         public void WrongSecretEndsTheAuditUnsuccessfully()
         {
             Office365StandIn.EnsureStarted();

@@ -20,6 +20,19 @@ namespace ExchBGCS.Tests
             return harness.Mailbox.Last().AuditDataListMBA;
         }
 
+        /// <summary>An audit of the days of November 2026 from firstDay to lastDay, where only the tenant's November records lie.</summary>
+        static AuditHarness AuditNovember(int firstDay, int lastDay)
+        {
+            Office365StandIn.EnsureStarted();
+            AuditHarness.Reset(Office365StandIn.Domain);
+            SourceDomainInfo info = Office365StandIn.DomainInfo();
+            info.StartDate = "11/" + firstDay + "/2026 00:00:00";
+            info.EndDate = "11/" + lastDay + "/2026 00:00:00";
+            AuditHarness harness = new AuditHarness();
+            harness.Run(info);
+            return harness;
+        }
+
         static string[] Subjects(List<AuditO365Result> data) =>
             data.Select(r => r.Operation + " " + r.ActionPerformedOn).OrderBy(s => s).ToArray();
 
@@ -44,6 +57,24 @@ namespace ExchBGCS.Tests
             AuditHarness again = new AuditHarness();
             again.Run(Office365StandIn.DomainInfo());
             Assert.Empty(again.Mailbox.Last().AuditDataListMBA);
+        }
+
+        [Fact]
+        public void ARecordWithoutClientAddressOrToolKeepsNullForThem()
+        {
+            AuditHarness harness = AuditNovember(5, 15);
+            Assert.All(harness.Mailbox, e => Assert.True(e.Success, e.ErrorString));
+            AuditO365Result delete = harness.Mailbox.Last().AuditDataListMBA.Single(r => r.Operation == "HardDelete" && r.ActionPerformedOn == "Bob Builder");
+            Assert.Equal("null", delete.From);
+            Assert.Equal("null", delete.ToolUsed);
+        }
+
+        [Fact]
+        public void ARunThatFailsConvertingItsRecordsLeavesThemToTheNextRun()
+        {
+            AuditHarness harness = AuditNovember(16, 25);   // its one record has no logon user
+            Assert.False(harness.Mailbox.First().Success);
+            Assert.Equal("", RegistryUtility.GetLastModifiedRecordTimeMBA(Office365StandIn.Domain, new ErrorAndLog(System.DateTime.Now, false)));
         }
 
         [Fact]

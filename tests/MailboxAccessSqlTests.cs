@@ -40,5 +40,25 @@ namespace ExchBGCS.Tests
             Assert.Contains("Operation : HardDelete", SqlServerStandIn.Rows(database, "SELECT What FROM EXCH_TYPE1_ONL WHERE Operation = 'HardDelete'").Single()[0]);
             Assert.StartsWith("Data insertion successful on : ", SqlServerStandIn.RegistryValue(domain, "MBAChanges", "DT_INST_MBA"));
         }
+
+        [Fact]
+        public void ARecordThatFailsIsKeptInTheDump()
+        {
+            const string domain = "sql-mba-baddate.onmicrosoft.com", database = "AuditMailboxBadDate";
+            SourceDomainInfo info = SqlServerStandIn.DomainInfo(domain, database);
+            AuditO365Result badDate = Access("Carol Clerk", "Update", 0.2);
+            badDate.When = "yesterday-ish";
+            ErrorAndLog log = new ErrorAndLog(DateTime.Now, false);
+            using (SqlUtility sql = new SqlUtility())
+            {
+                sql.AddDataToXMLFileMBA(new AuditFinishData { AuditData = new[] { Access("Alice Admin", "HardDelete", 0.1), badDate }.ToList(), SourceDomainInfo = info }, log);
+                sql.WriteXmlToSqlMBA(info, log);
+            }
+            Assert.Equal("Alice Admin", SqlServerStandIn.Rows(database, "SELECT ActionPerformedOn FROM EXCH_TYPE1_ONL").Single()[0]);
+            System.Xml.XmlDocument dump = new System.Xml.XmlDocument();
+            dump.Load(info.BackupDumpFilePath);
+            Assert.Equal("Carol Clerk", dump.SelectSingleNode("/AuditDataMBA/AuditInfo/ActionPerformedOn").InnerText);
+            Assert.Single(dump.SelectNodes("/AuditDataMBA/AuditInfo").Cast<System.Xml.XmlNode>());
+        }
     }
 }

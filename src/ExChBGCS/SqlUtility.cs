@@ -193,6 +193,7 @@ namespace ExchBGCS
                         { ExecuteCleanUpProcedures(sqlConn, sourceDomainInfo.DomainName, errorAndLog); }
 
                         bool anyDataInserted = false;
+                        List<AuditO365Result> failedData = new List<AuditO365Result>();
 
                         foreach (var auditDataResult in auditData.AuditData)
                         {
@@ -208,12 +209,15 @@ namespace ExchBGCS
                                 string day = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                                 string message = "Connection Failed on : " + day + " \n Reason : " + ex.Message;
                                 errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", message);
+                                failedData.Add(auditDataResult);
                             }
 
 
 
                         }
-                        successfull = true;
+                        successfull = failedData.Count == 0;
+                        if (!successfull)   // the dump keeps the failed records alone, for the next try
+                        { AddDataToXMLFile(new AuditFinishData { AuditData = failedData, SourceDomainInfo = sourceDomainInfo }, errorAndLog); }
                         if (anyDataInserted)
                         {
                             string day = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -851,9 +855,10 @@ namespace ExchBGCS
             {
                 foreach (var mailbox in mailboxListSel)
                 {
-                    if (mailbox != "" && !objectPath.Contains(mailbox))
-                    { return true; }
+                    if (mailbox != "" && objectPath.Contains(mailbox))
+                    { return false; }
                 }
+                return true;
             }
             return false;
         }
@@ -1580,6 +1585,7 @@ namespace ExchBGCS
                         if (now.Subtract(sourceDomainInfo.LastOldRecordsCleanupTimeMBA).TotalHours >= 24)
                         { ExecuteCleanUpProceduresMBA(sqlConn, sourceDomainInfo.DomainName, errorAndLog); }
                         bool anyDataInserted = false;
+                        List<AuditO365Result> failedData = new List<AuditO365Result>();
 
                         foreach (var auditDataResult in auditData.AuditData)
                         {
@@ -1596,12 +1602,15 @@ namespace ExchBGCS
                                 string message = "Connection Failed on : " + day + " \n Reason : " + ex.Message;
                                 errorAndLog.WriteLogToRegistryMBA("MBAChanges", sourceDomainInfo.DomainName, "DT_INST_MBA", message);
                                 errorAndLog.WriteLogToRegistryMBA("Changes", sourceDomainInfo.DomainName, "DT_INST", message);
+                                failedData.Add(auditDataResult);
                             }
 
 
 
                         }
-                        successfull = true;
+                        successfull = failedData.Count == 0;
+                        if (!successfull)   // the dump keeps the failed records alone, for the next try
+                        { AddDataToXMLFileMBA(new AuditFinishData { AuditData = failedData, SourceDomainInfo = sourceDomainInfo }, errorAndLog); }
                         if (anyDataInserted)
                         {
                             string day = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);

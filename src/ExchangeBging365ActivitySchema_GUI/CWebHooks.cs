@@ -149,8 +149,9 @@ namespace ExchBGCS
                     }
 
                 }
-                public CSqlLiteHandler(string strTanentId)
+                public CSqlLiteHandler(string strTanentId, ErrorAndLog errorAndLog)
                 {
+                    m_errorAndLog = errorAndLog;
                     string strDestinationPath = Application.ExecutablePath;
                     int ind=strDestinationPath.LastIndexOf(Path.DirectorySeparatorChar);
                     strDestinationPath = strDestinationPath.Substring(0, ind);
@@ -316,8 +317,7 @@ namespace ExchBGCS
         public string RetrieveContent(string tenantId, string clientId, string secret, string AuditType , ref List<CAdminAuditLogList> objCAdminAuditLogList, ref List<CMailBoxAuditLogList> objCMailBoxAuditLogList,string strUrl)
         {
             string strReturn = "";
-            CSqlLiteHandler objCSqlLiteHandler = new CSqlLiteHandler(tenantId + AuditType + ".exch");
-            objCSqlLiteHandler.m_errorAndLog = m_errorAndLog;
+            CSqlLiteHandler objCSqlLiteHandler = new CSqlLiteHandler(tenantId + AuditType + ".exch", m_errorAndLog);
             string strWholeContent = "";
 
             try

@@ -80,6 +80,7 @@ namespace ExchBGCS
             List<AuditO365Result> m_AllDataList = new List<AuditO365Result>();
 
             string strLastAccessdTimeFilter = string.Empty;
+            string strNewLastAccessdTime = string.Empty;
             try
             {
                 
@@ -164,7 +165,7 @@ namespace ExchBGCS
                                     previousRecordLstAccessedTime = dtLastAccessTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                                 }
 
-                                RegistryUtility.SetLastModifiedRecordTimeMBA(m_sourceDomainInfo.DomainName, previousRecordLstAccessedTime, m_errorAndLog);
+                                strNewLastAccessdTime = previousRecordLstAccessedTime;
                             }
                             else
                             {
@@ -234,8 +235,8 @@ namespace ExchBGCS
                             aoResult.Operation = ((auditLogObject.Properties["Operation"]).Value).ToString();
                             aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss");
                             aoResult.LogonType = ((auditLogObject.Properties["LogonType"]).Value).ToString();
-                            aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value).ToString();
-                            aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value).ToString();
+                            aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value)?.ToString();
+                            aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value)?.ToString();
                             aoResult.DomainName = m_sourceDomainInfo.DomainName;
 
                             string user_UPN = "null";
@@ -337,7 +338,7 @@ namespace ExchBGCS
                         }
                         if (!isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.SelectedOnly)
                         {
-                            string MailboxOwnerUPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value).ToString();
+                            string MailboxOwnerUPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value)?.ToString();
                             if (smtpList.Contains(MailboxOwnerUPN))
                             {
                                 AuditO365Result aoResult = new AuditO365Result();
@@ -346,8 +347,8 @@ namespace ExchBGCS
                                 aoResult.Operation = ((auditLogObject.Properties["Operation"]).Value).ToString();
                                 aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss");
                                 aoResult.LogonType = ((auditLogObject.Properties["LogonType"]).Value).ToString();
-                                aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value).ToString();
-                                aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value).ToString();
+                                aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value)?.ToString();
+                                aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value)?.ToString();
                                 aoResult.DomainName = m_sourceDomainInfo.DomainName;
 
                                 if (((auditLogObject.Properties["SourceItemSubjectsList"]).Value) == null)
@@ -446,7 +447,7 @@ namespace ExchBGCS
                         }
                         if (!isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.AllButExcludingSelected)
                         {
-                            string MailboxOwnerUPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value).ToString();
+                            string MailboxOwnerUPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value)?.ToString();
                             if (!smtpList.Contains(MailboxOwnerUPN))
                             {
                                 AuditO365Result aoResult = new AuditO365Result();
@@ -455,8 +456,8 @@ namespace ExchBGCS
                                 aoResult.Operation = ((auditLogObject.Properties["Operation"]).Value).ToString();
                                 aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss");
                                 aoResult.LogonType = ((auditLogObject.Properties["LogonType"]).Value).ToString();
-                                aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value).ToString();
-                                aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value).ToString();
+                                aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value)?.ToString();
+                                aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value)?.ToString();
                                 aoResult.DomainName = m_sourceDomainInfo.DomainName;
 
                                 if (((auditLogObject.Properties["SourceItemSubjectsList"]).Value) == null)
@@ -565,6 +566,11 @@ namespace ExchBGCS
                 GC.Collect();
                 //</Dispose>
 
+                // The records are converted: only now the next run may start after them.
+                if (!string.IsNullOrEmpty(strNewLastAccessdTime))
+                {
+                    RegistryUtility.SetLastModifiedRecordTimeMBA(m_sourceDomainInfo.DomainName, strNewLastAccessdTime, m_errorAndLog);
+                }
                 if (isRecord)
                 {
                     string timeOfRunMBA_Time = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);

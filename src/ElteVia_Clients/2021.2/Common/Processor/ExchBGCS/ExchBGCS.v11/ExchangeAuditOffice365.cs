@@ -456,11 +456,12 @@ namespace ExchBGCS
                     {
                         continue;
                     }
-                    if (!objectPath.Contains(mailboxListSel[i]))
+                    if (objectPath.Contains(mailboxListSel[i]))
                     {
-                        return true;
+                        return false;
                     }
                 }
+                return true;
             }
             return false;
         }
