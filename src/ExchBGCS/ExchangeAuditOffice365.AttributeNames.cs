@@ -10,8 +10,7 @@ namespace ExchBGCS
         private string[] GetAttributeAndValueType(string changeAttribute, string changeValue)
         {
             string[] strs = new string[] { changeAttribute, changeValue };
-            string str = changeAttribute;
-            switch (str)
+            switch (changeAttribute)
             {
                 case "User":
                     {
@@ -216,19 +215,17 @@ namespace ExchBGCS
                 case "MemberJoinRestriction":
                     {
                         strs[0] = "Group Member Joining Restriction";
-                        string str1 = changeValue;
-                        string str2 = str1;
-                        if (str1 != null)
+                        if (changeValue != null)
                         {
-                            if (str2 == "Open")
+                            if (changeValue == "Open")
                             {
                                 strs[1] = "Open:Anyone can join this group without being approved by group owners";
                             }
-                            else if (str2 == "Close")
+                            else if (changeValue == "Close")
                             {
                                 strs[1] = "Closed:Member can be added only by the group owners.All requests to join will be rejected  automatically";
                             }
-                            else if (str2 == "Owner Approval")
+                            else if (changeValue == "Owner Approval")
                             {
                                 strs[1] = "Approval Owner Approval:All requests are approved or rejected by the group owners";
                             }
@@ -238,15 +235,13 @@ namespace ExchBGCS
                 case "MemberDepartRestriction":
                     {
                         strs[0] = "Group Members Depart Restriction Settings";
-                        string str3 = changeValue;
-                        string str4 = str3;
-                        if (str3 != null)
+                        if (changeValue != null)
                         {
-                            if (str4 == "Open")
+                            if (changeValue == "Open")
                             {
                                 strs[1] = "Open:Anyone can leave this group without being approved by the group owners";
                             }
-                            else if (str4 == "Close")
+                            else if (changeValue == "Close")
                             {
                                 strs[1] = "Closed:Members can be removed only by the group owners.All requests to leave will be rejected automatically";
                             }
@@ -256,15 +251,13 @@ namespace ExchBGCS
                 case "RequireSenderAuthenticationEnabled":
                     {
                         strs[0] = "Requires that all Senders are Authenticated";
-                        string str5 = changeValue;
-                        string str6 = str5;
-                        if (str5 != null)
+                        if (changeValue != null)
                         {
-                            if (str6 == "True")
+                            if (changeValue == "True")
                             {
                                 strs[1] = "Only senders inside my organization";
                             }
-                            else if (str6 == "False")
+                            else if (changeValue == "False")
                             {
                                 strs[1] = "Senders inside & outside of my organization";
                             }
@@ -294,19 +287,17 @@ namespace ExchBGCS
                 case "SendModerationNotifications":
                     {
                         strs[0] = "Moderation Notification Settings";
-                        string str7 = changeValue;
-                        string str8 = str7;
-                        if (str7 != null)
+                        if (changeValue != null)
                         {
-                            if (str8 == "Always")
+                            if (changeValue == "Always")
                             {
                                 strs[1] = "Notify All Senders When their Messages aren`t Approved";
                             }
-                            else if (str8 == "Internal")
+                            else if (changeValue == "Internal")
                             {
                                 strs[1] = "Notify Senders in your Organization When Their Messages aren`t Approved";
                             }
-                            else if (str8 == "Never")
+                            else if (changeValue == "Never")
                             {
                                 strs[1] = "Don`t Notify Anyone when a Message Isn`t Approved";
                             }
@@ -316,31 +307,29 @@ namespace ExchBGCS
                 case "IncludeRecipients":
                     {
                         strs[0] = "Include type of Recipients that will be Members of this Group";
-                        string str9 = changeValue;
-                        string str10 = str9;
-                        if (str9 != null)
+                        if (changeValue != null)
                         {
-                            if (str10 == "AllRecipients")
+                            if (changeValue == "AllRecipients")
                             {
                                 strs[1] = "All Recipient Types";
                             }
-                            else if (str10 == "MailboxUsers")
+                            else if (changeValue == "MailboxUsers")
                             {
                                 strs[1] = "Users With Exchange Mailboxes";
                             }
-                            else if (str10 == "MailUsers")
+                            else if (changeValue == "MailUsers")
                             {
                                 strs[1] = "Mail Users with External Email Addresses";
                             }
-                            else if (str10 == "Resources")
+                            else if (changeValue == "Resources")
                             {
                                 strs[1] = "Resource Mailboxes";
                             }
-                            else if (str10 == "MailContacts")
+                            else if (changeValue == "MailContacts")
                             {
                                 strs[1] = "Mail Contacts with External Addresses";
                             }
-                            else if (str10 == "MailGroups")
+                            else if (changeValue == "MailGroups")
                             {
                                 strs[1] = "Mail-enabled Groups";
                             }
@@ -450,19 +439,17 @@ namespace ExchBGCS
                 case "AllowOfflineOn":
                     {
                         strs[0] = "Enable Offline Access";
-                        string str11 = changeValue;
-                        string str12 = str11;
-                        if (str11 != null)
+                        if (changeValue != null)
                         {
-                            if (str12 == "NoComputers")
+                            if (changeValue == "NoComputers")
                             {
                                 strs[1] = "Never";
                             }
-                            else if (str12 == "AllComputers")
+                            else if (changeValue == "AllComputers")
                             {
                                 strs[1] = "Always";
                             }
-                            else if (str12 == "PrivateComputersOnly")
+                            else if (changeValue == "PrivateComputersOnly")
                             {
                                 strs[1] = "Private Computer";
                             }
@@ -477,10 +464,9 @@ namespace ExchBGCS
                 case "RuleErrorAction":
                     {
                         strs[0] = "Rule Error Action";
-                        string str13 = changeValue;
-                        if (str13 != null)
+                        if (changeValue != null)
                         {
-                            if (str13 == "Defer")
+                            if (changeValue == "Defer")
                             {
                                 strs[1] = "Defer the Message if Rule Processing Doesn`t Complete";
                             }
@@ -521,15 +507,13 @@ namespace ExchBGCS
                 case "Mode":
                     {
                         strs[0] = "Rule Mode";
-                        string str14 = changeValue;
-                        string str15 = str14;
-                        if (str14 != null)
+                        if (changeValue != null)
                         {
-                            if (str15 == "AuditandNotify")
+                            if (changeValue == "AuditandNotify")
                             {
                                 strs[1] = "Test With Policy Tips";
                             }
-                            else if (str15 == "Audit")
+                            else if (changeValue == "Audit")
                             {
                                 strs[1] = "Test Without Policy Tips";
                             }
@@ -559,10 +543,9 @@ namespace ExchBGCS
                 case "SentToScope":
                     {
                         strs[0] = "Sent Scope";
-                        string str16 = changeValue;
-                        if (str16 != null)
+                        if (changeValue != null)
                         {
-                            if (str16 == "NotInOrganisation")
+                            if (changeValue == "NotInOrganisation")
                             {
                                 strs[1] = "Outside the Organisation";
                             }
@@ -587,15 +570,13 @@ namespace ExchBGCS
                 case "RetentionAction":
                     {
                         strs[0] = "Retention Action";
-                        string str17 = changeValue;
-                        string str18 = str17;
-                        if (str17 != null)
+                        if (changeValue != null)
                         {
-                            if (str18 == "PermanentlyDelete")
+                            if (changeValue == "PermanentlyDelete")
                             {
                                 strs[1] = "Permanently Delete";
                             }
-                            else if (str18 == "MoveToArchive")
+                            else if (changeValue == "MoveToArchive")
                             {
                                 strs[1] = "Move To Archive";
                             }
@@ -605,15 +586,13 @@ namespace ExchBGCS
                 case "RetentionEnabled":
                     {
                         strs[0] = "Retention Period";
-                        string str19 = changeValue;
-                        string str20 = str19;
-                        if (str19 != null)
+                        if (changeValue != null)
                         {
-                            if (str20 == "False")
+                            if (changeValue == "False")
                             {
                                 strs[1] = "Never";
                             }
-                            else if (str20 == "True")
+                            else if (changeValue == "True")
                             {
                                 strs[1] = "If Reached the Specified Age(In Days)";
                             }
@@ -634,19 +613,17 @@ namespace ExchBGCS
                 case "Scope":
                     {
                         strs[0] = "Scope";
-                        string str21 = changeValue;
-                        string str22 = str21;
-                        if (str21 != null)
+                        if (changeValue != null)
                         {
-                            if (str22 == "Internal")
+                            if (changeValue == "Internal")
                             {
                                 strs[1] = "Internal Message Only";
                             }
-                            else if (str22 == "External")
+                            else if (changeValue == "External")
                             {
                                 strs[1] = "External Message Only";
                             }
-                            else if (str22 == "Global")
+                            else if (changeValue == "Global")
                             {
                                 strs[1] = "All Messages";
                             }
@@ -699,15 +676,13 @@ namespace ExchBGCS
                 case "FreeBusyAccessLevel":
                     {
                         strs[0] = "Free Busy Access Level";
-                        string str23 = changeValue;
-                        string str24 = str23;
-                        if (str23 != null)
+                        if (changeValue != null)
                         {
-                            if (str24 == "AvailabilityOnly")
+                            if (changeValue == "AvailabilityOnly")
                             {
                                 strs[1] = "Calender Free/Busy Information with Time Only";
                             }
-                            else if (str24 == "LimitedDetails")
+                            else if (changeValue == "LimitedDetails")
                             {
                                 strs[1] = "Calender Free/Busy Information with Time ,Subject, and Location";
                             }
@@ -722,19 +697,17 @@ namespace ExchBGCS
                 case "DefaultStateForUser":
                     {
                         strs[0] = "Specify User Default";
-                        string str25 = changeValue;
-                        string str26 = str25;
-                        if (str25 != null)
+                        if (changeValue != null)
                         {
-                            if (str26 == "Enabled")
+                            if (changeValue == "Enabled")
                             {
                                 strs[1] = "Optional,Enabled By default";
                             }
-                            else if (str26 == "Disabled")
+                            else if (changeValue == "Disabled")
                             {
                                 strs[1] = "Optional,Disabled By default";
                             }
-                            else if (str26 == "AlwaysEnabled")
+                            else if (changeValue == "AlwaysEnabled")
                             {
                                 strs[1] = "Mandatory,Always Enabled.User Cannot Disable this Add-in";
                             }
@@ -1384,19 +1357,17 @@ namespace ExchBGCS
                 case "AllowedOOFType":
                     {
                         strs[0] = "Out Of Office Automatic Replies Type";
-                        string str27 = changeValue;
-                        string str28 = str27;
-                        if (str27 != null)
+                        if (changeValue != null)
                         {
-                            if (str28 == "External")
+                            if (changeValue == "External")
                             {
                                 strs[1] = "Allow Only External Out of Office Replies";
                             }
-                            else if (str28 == "ExternalLegacy")
+                            else if (changeValue == "ExternalLegacy")
                             {
                                 strs[1] = "Allow External and Legacy Out of Office Replies";
                             }
-                            else if (str28 == "Internal")
+                            else if (changeValue == "Internal")
                             {
                                 strs[1] = "Allow Internal Out of Office replies";
                             }
