@@ -18,7 +18,7 @@ namespace ExchBGCS
         {
             ExchangeAuditFinishEventArgs audEvtArgs;
             List<AuditO365Result> objAuditResultList = new List<AuditO365Result>();
-            String lastWho = string.Empty;
+            String lastWhen = string.Empty;
             string error = "";
 
             try
@@ -53,7 +53,7 @@ namespace ExchBGCS
                     m_errorAndLog.WriteLogToRegistry("AG_COMM", m_sourceDomainInfo.DomainName, "AG_COMM", connLog + " reason : " + error);
                 }
 
-                bool chagelog = false;
+                bool changeFound = false;
                 string prevClass = "";
 
                 foreach (CAdminAuditLogList objAdminAuditLog in lstAdminAuditLog)
@@ -105,7 +105,7 @@ namespace ExchBGCS
                                 objAuditResult.ModifyType = objAuditResult.CmdletName.Split('-')[0].ToLower();
                                 objAuditResult.ObjectPath = SplitObjectPath(strObjectPath);
 
-                                if (lastWho == objAuditResult.When)
+                                if (lastWhen == objAuditResult.When)
                                 {
                                     objAuditResult.SkipRecord = true;
                                 }
@@ -117,15 +117,15 @@ namespace ExchBGCS
                                     string strParamKey = objKVP.Key;
                                     string strParamValue = objKVP.Value;
 
-                                    string[] paramValuetmp = GetAttributeAndValueType(strParamKey, strParamValue);
+                                    string[] attributeAndValue = GetAttributeAndValueType(strParamKey, strParamValue);
 
-                                    strParamKey = paramValuetmp[0].ToString();
-                                    strParamValue = paramValuetmp[1].ToString();
+                                    strParamKey = attributeAndValue[0];
+                                    strParamValue = attributeAndValue[1];
 
                                     objAuditResult.CommandletParameter.Add(strParamKey, strParamValue);
 
-                                    Array.Clear(paramValuetmp, 0, paramValuetmp.Length);
-                                    paramValuetmp = null;
+                                    Array.Clear(attributeAndValue, 0, attributeAndValue.Length);
+                                    attributeAndValue = null;
                                 }
 
                                 KeyValuePair<string, string> keypair = new KeyValuePair<string, string>("Folder Permission", "SendAs");
@@ -192,7 +192,7 @@ namespace ExchBGCS
                                     objAuditResultList.Add(objAuditResult);
                                 }
 
-                                chagelog = true;
+                                changeFound = true;
                             }
 
                         }
@@ -201,7 +201,7 @@ namespace ExchBGCS
 
                 MailboxAccessAudit(lstMailboxAccessAuditLog);
 
-                if (chagelog)
+                if (changeFound)
                 {
                     m_errorAndLog.WriteErrorLogs(m_sourceDomainInfo.DomainName, "Insert Record variable set to True.");
                     string changeLog = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -214,7 +214,7 @@ namespace ExchBGCS
                 m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "AuditExchangeOffice365", DateTime.Now, ex.Message, ex.StackTrace);
                 if (ex.InnerException != null)
                 {
-                    m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "AuditExchangeOffice365", DateTime.Now, ex.InnerException.Message.ToString() + m_sourceDomainInfo.DomainName, Convert.ToString(ex.InnerException.StackTrace));
+                    m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "AuditExchangeOffice365", DateTime.Now, ex.InnerException.Message + m_sourceDomainInfo.DomainName, Convert.ToString(ex.InnerException.StackTrace));
                 }
 
                 //Workflow Failed
@@ -252,46 +252,46 @@ namespace ExchBGCS
 
         private bool FindStateCmdLetAndSplit(ref List<AuditO365Result> objAuditResultList, ref AuditO365Result objAuditResult)
         {
-            bool sCmdLtfound = false;
+            bool stateChanged = false;
             try
             {
                 if (objAuditResult.CommandletParameter.ContainsKey("State"))
                 {
                     if (objAuditResult.CommandletParameter.Count == 2 && objAuditResult.CommandletParameter.ContainsKey("Identity"))
                     {
-                        sCmdLtfound = true;
+                        stateChanged = true;
                     }
-                    AuditO365Result objAuditResultPermissons = new AuditO365Result();
-                    objAuditResultPermissons.CmdletName = objAuditResult.CmdletName;
-                    objAuditResultPermissons.Identity = objAuditResult.Identity;
-                    objAuditResultPermissons.ModifyType = objAuditResult.ModifyType;
-                    objAuditResultPermissons.ObjectClass = objAuditResult.ObjectClass;
-                    objAuditResultPermissons.ObjectPath = objAuditResult.ObjectPath;
-                    objAuditResultPermissons.Operation = objAuditResult.Operation;
-                    objAuditResultPermissons.When = objAuditResult.When;
-                    objAuditResultPermissons.SkipRecord = objAuditResult.SkipRecord;
+                    AuditO365Result objAuditResultState = new AuditO365Result();
+                    objAuditResultState.CmdletName = objAuditResult.CmdletName;
+                    objAuditResultState.Identity = objAuditResult.Identity;
+                    objAuditResultState.ModifyType = objAuditResult.ModifyType;
+                    objAuditResultState.ObjectClass = objAuditResult.ObjectClass;
+                    objAuditResultState.ObjectPath = objAuditResult.ObjectPath;
+                    objAuditResultState.Operation = objAuditResult.Operation;
+                    objAuditResultState.When = objAuditResult.When;
+                    objAuditResultState.SkipRecord = objAuditResult.SkipRecord;
                     if (!String.IsNullOrEmpty(objAuditResult.What))
                     {
-                        objAuditResultPermissons.What = objAuditResult.What;
+                        objAuditResultState.What = objAuditResult.What;
                     }
-                    objAuditResultPermissons.Where = objAuditResult.Where;
-                    objAuditResultPermissons.Who = objAuditResult.Who;
+                    objAuditResultState.Where = objAuditResult.Where;
+                    objAuditResultState.Who = objAuditResult.Who;
 
                     KeyValuePair<string, string> keypair = objAuditResult.CommandletParameter.Where(item => item.Key == "State").First();
 
                     if (keypair.Value.Equals("Enabled", StringComparison.OrdinalIgnoreCase))
                     {
-                        objAuditResultPermissons.Operation = "Enabled";
+                        objAuditResultState.Operation = "Enabled";
                     }
                     else
                     {
-                        objAuditResultPermissons.Operation = "Disabled";
+                        objAuditResultState.Operation = "Disabled";
                     }
 
                     objAuditResult.CommandletParameter.Remove("State");
-                    objAuditResultPermissons.CommandletParameter = new Dictionary<string, string>();
-                    objAuditResultPermissons.CommandletParameter.Add(keypair.Key, keypair.Value);
-                    objAuditResultList.Add(objAuditResultPermissons);
+                    objAuditResultState.CommandletParameter = new Dictionary<string, string>();
+                    objAuditResultState.CommandletParameter.Add(keypair.Key, keypair.Value);
+                    objAuditResultList.Add(objAuditResultState);
                 }
             }
             catch (Exception ex)
@@ -300,7 +300,7 @@ namespace ExchBGCS
             }
 
 
-            return sCmdLtfound;
+            return stateChanged;
         }
 
         private bool FindPermissionCmdLetAndSplit(ref List<AuditO365Result> objAuditResultList, ref AuditO365Result objAuditResult)
@@ -359,35 +359,35 @@ namespace ExchBGCS
                     {
                         ownerChanged = true;
                     }
-                    AuditO365Result objAuditResultPermissons = new AuditO365Result();
-                    objAuditResultPermissons.CmdletName = objAuditResult.CmdletName;
-                    objAuditResultPermissons.Identity = objAuditResult.Identity;
-                    objAuditResultPermissons.ModifyType = objAuditResult.ModifyType;
-                    objAuditResultPermissons.ObjectClass = objAuditResult.ObjectClass;
-                    objAuditResultPermissons.ObjectPath = objAuditResult.ObjectPath;
-                    objAuditResultPermissons.Operation = objAuditResult.Operation;
-                    objAuditResultPermissons.When = objAuditResult.When;
-                    objAuditResultPermissons.SkipRecord = objAuditResult.SkipRecord;
+                    AuditO365Result objAuditResultOwner = new AuditO365Result();
+                    objAuditResultOwner.CmdletName = objAuditResult.CmdletName;
+                    objAuditResultOwner.Identity = objAuditResult.Identity;
+                    objAuditResultOwner.ModifyType = objAuditResult.ModifyType;
+                    objAuditResultOwner.ObjectClass = objAuditResult.ObjectClass;
+                    objAuditResultOwner.ObjectPath = objAuditResult.ObjectPath;
+                    objAuditResultOwner.Operation = objAuditResult.Operation;
+                    objAuditResultOwner.When = objAuditResult.When;
+                    objAuditResultOwner.SkipRecord = objAuditResult.SkipRecord;
                     if (!String.IsNullOrEmpty(objAuditResult.What))
                     {
-                        objAuditResultPermissons.What = objAuditResult.What;
+                        objAuditResultOwner.What = objAuditResult.What;
                     }
-                    objAuditResultPermissons.Where = objAuditResult.Where;
-                    objAuditResultPermissons.Who = objAuditResult.Who;
+                    objAuditResultOwner.Where = objAuditResult.Where;
+                    objAuditResultOwner.Who = objAuditResult.Who;
 
                     KeyValuePair<string, string> keypair = objAuditResult.CommandletParameter.Where(item => item.Key == "Owners").First();
 
-                    objAuditResultPermissons.Operation = "Owner Modified";
+                    objAuditResultOwner.Operation = "Owner Modified";
 
                     objAuditResult.CommandletParameter.Remove("Owners");
-                    objAuditResultPermissons.CommandletParameter = new Dictionary<string, string>();
-                    objAuditResultPermissons.CommandletParameter.Add(keypair.Key, keypair.Value);
-                    objAuditResultList.Add(objAuditResultPermissons);
+                    objAuditResultOwner.CommandletParameter = new Dictionary<string, string>();
+                    objAuditResultOwner.CommandletParameter.Add(keypair.Key, keypair.Value);
+                    objAuditResultList.Add(objAuditResultOwner);
                 }
             }
             catch (Exception ex)
             {
-                m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "FindPermissionCmdLetAndSplit", DateTime.Now, ex.Message, ex.StackTrace);
+                m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "FindOwnerCmdLetAndSplit", DateTime.Now, ex.Message, ex.StackTrace);
             }
 
 
@@ -493,8 +493,6 @@ namespace ExchBGCS
                     {
                         for (int iter = 0; iter < iLength; iter++)
                         {
-                            String stremail = lst[iter].Item1;
-                            String strdisplayname = lst[iter].Item2;
                             String strupn = lst[iter].Item3;
 
                             for (int i = 0; i < mailboxListSel.Count; i++)
@@ -539,8 +537,6 @@ namespace ExchBGCS
                     {
                         for (int iter = 0; iter < iLength; iter++)
                         {
-                            String stremail = lst[iter].Item1;
-                            String strdisplayname = lst[iter].Item2;
                             String strupn = lst[iter].Item3;
 
                             for (int i = 0; i < mailboxListSel.Count; i++)
@@ -581,7 +577,7 @@ namespace ExchBGCS
             String strItemSubject,
             String strLogontype,
             String strDomain,
-            String strTemp,
+            String strWhat,
             String strDestFolderpath,
             String strSourceitemSubject,
             String strFrom,
@@ -591,16 +587,16 @@ namespace ExchBGCS
             switch (strOperation)
             {
                 case "Create":
-                    strTemp += "Created Attribute Details   :   \r\n\n" +
+                    strWhat += "Created Attribute Details   :   \r\n\n" +
                     "In Folder : " + strFolderpath +
                     "\nSubject : " + strItemSubject +
                     "\nLogon Type : " + strLogontype +
                     "\nTool used : " + strToolUsed +
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
-                    return strTemp;
+                    return strWhat;
                 case "Copy":
-                    strTemp += "Copied Items Details   :   \r\n\n" +
+                    strWhat += "Copied Items Details   :   \r\n\n" +
                     "From Folder : " + strFolderpath +
                      "\nTo Folder : " + strDestFolderpath +
                     "\nSubject of item(s) moved : " + strItemSubject +
@@ -609,18 +605,18 @@ namespace ExchBGCS
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "FolderBind":
-                    strTemp += "Folder Accessed Details   :   \r\n\n" +
+                    strWhat += "Folder Accessed Details   :   \r\n\n" +
                     "Folder Name : " + strFolderpath +
                     "\nLogon Type : " + strLogontype +
                     "\nTool used : " + strToolUsed +
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "MessageBind":
-                    strTemp += "Item Accessed Details   :   \r\n\n" +
+                    strWhat += "Item Accessed Details   :   \r\n\n" +
                     "In Folder : " + strFolderpath +
                     "\nSubject : " + strItemSubject +
                     "\nLogon Type : " + strLogontype +
@@ -628,18 +624,18 @@ namespace ExchBGCS
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "HardDelete":
-                    strTemp += "Deleted Attribute Details   :   \r\n\n" +
+                    strWhat += "Deleted Attribute Details   :   \r\n\n" +
                     "Subject : " + strSourceitemSubject +
                     "\nLogon Type : " + strLogontype +
                     "\nTool used : " + strToolUsed +
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "Move":
-                    strTemp += "Moved Items Details   :   \r\n\n" +
+                    strWhat += "Moved Items Details   :   \r\n\n" +
                     "From Folder : " + strFolderpath +
                     "\nTo Folder : " + strDestFolderpath +
                     "\nSubject of item(s) moved : " + strSourceitemSubject +
@@ -648,9 +644,9 @@ namespace ExchBGCS
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "MoveToDeletedItems":
-                    strTemp += "Moved Items Details   :   \r\n\n" +
+                    strWhat += "Moved Items Details   :   \r\n\n" +
                     "From Folder : " + strFolderpath +
                     "\nTo Folder : " + strDestFolderpath +
                     "\nSubject of item(s) deleted : " + strSourceitemSubject +
@@ -659,9 +655,9 @@ namespace ExchBGCS
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "SoftDelete":
-                    strTemp += "Deleted Accessed Details   :   \r\n\n" +
+                    strWhat += "Deleted Accessed Details   :   \r\n\n" +
                     "From Folder : " + strFolderpath +
                     "\nSubject : " + strSourceitemSubject +
                     "\nLogon Type : " + strLogontype +
@@ -669,36 +665,36 @@ namespace ExchBGCS
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "Update":
-                    strTemp += "Updated Attribute Details   :  \r\n\n" +
+                    strWhat += "Updated Attribute Details   :  \r\n\n" +
                     "Subject : " + strItemSubject +
                     "\nLogon Type : " + strLogontype +
                     "\nTool used : " + strToolUsed +
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "SendAs":
-                    strTemp += "Sent Mail Details   :   \r\n\n" +
+                    strWhat += "Sent Mail Details   :   \r\n\n" +
                     "Subject : " + strItemSubject +
                     "\nLogon Type : " + strLogontype +
                     "\nTool used : " + strToolUsed +
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 case "SendOnBehalf":
-                    strTemp += "Sent Mail Details   :   \r\n\n" +
+                    strWhat += "Sent Mail Details   :   \r\n\n" +
                     "Subject : " + strItemSubject +
                     "\nLogon Type : " + strLogontype +
                     "\nTool used : " + strToolUsed +
                     "\nFrom : " + strFrom +
                     "\nExchange Server Name : " + strDomain;
 
-                    return strTemp;
+                    return strWhat;
                 default:
-                    return strTemp;
+                    return strWhat;
             }
         }
         public void Dispose()
