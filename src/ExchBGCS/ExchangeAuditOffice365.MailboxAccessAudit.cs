@@ -13,7 +13,7 @@ namespace ExchBGCS
         public void MailboxAccessAudit(List<CMailBoxAuditLogList> objCMailBoxAuditLogList)
         {
             ExchangeAuditFinishEventArgsMBA e = new ExchangeAuditFinishEventArgsMBA();
-            List<AuditO365Result> ldata = new List<AuditO365Result>();
+            List<AuditO365Result> auditResultList = new List<AuditO365Result>();
             string previousTimeString = string.Empty;
 
             try
@@ -24,8 +24,8 @@ namespace ExchBGCS
                 m_errorAndLog.WriteLogToRegistryMBA("MAA_COMM", m_sourceDomainInfo.DomainName, "MBAAG_COMM", strTimeNow); 
                 bool dataFound = false;
                 bool matchfound = false;
-                List<string> localList = new List<string>();
-                matchfound = IsMailboxFilterMBA(this.SourceDomainInfo.MailboxesToAuditSelectionRule, this.SourceDomainInfo.MailboxesToAudit, this.SourceDomainInfo.ClientID, this.SourceDomainInfo.SecretKey, this.SourceDomainInfo.Modern_DomainName, ref localList);
+                List<string> matchedUpnList = new List<string>();
+                matchfound = IsMailboxFilterMBA(this.SourceDomainInfo.MailboxesToAuditSelectionRule, this.SourceDomainInfo.MailboxesToAudit, this.SourceDomainInfo.ClientID, this.SourceDomainInfo.SecretKey, this.SourceDomainInfo.Modern_DomainName, ref matchedUpnList);
                 if (objCMailBoxAuditLogList.Count > 0)
                 {
                     foreach (var MailBoxAuditLog in objCMailBoxAuditLogList)
@@ -33,83 +33,83 @@ namespace ExchBGCS
                    
                             if (matchfound && this.SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.All)
                         {
-                            AuditO365Result ttdata = new AuditO365Result();
+                            AuditO365Result auditResult = new AuditO365Result();
                              
-                            ttdata.ActionPerformedOn = MailBoxAuditLog.m_strMailboxResolvedOwnerName;
-                            ttdata.ActionPerformedBy = MailBoxAuditLog.m_strLogonUserDisplayName;
-                            ttdata.Operation = MailBoxAuditLog.m_strOperation;
-                            ttdata.When = MailBoxAuditLog.m_strLastAccessed;
-                            ttdata.LogonType = MailBoxAuditLog.m_strLogonType;
-                            ttdata.From = MailBoxAuditLog.m_strClientIPAddress;
-                            ttdata.ToolUsed = MailBoxAuditLog.m_strClientInfoString;
-                            ttdata.DomainName = m_sourceDomainInfo.DomainName;
-                            if (!new List<string> { "Create", "Copy", "FolderBind", "MessageBind", "HardDelete", "Move", "MoveToDeletedItems", "SoftDelete", "Update", "SendAs", "SendOnBehalf" }.Contains(ttdata.Operation))
+                            auditResult.ActionPerformedOn = MailBoxAuditLog.m_strMailboxResolvedOwnerName;
+                            auditResult.ActionPerformedBy = MailBoxAuditLog.m_strLogonUserDisplayName;
+                            auditResult.Operation = MailBoxAuditLog.m_strOperation;
+                            auditResult.When = MailBoxAuditLog.m_strLastAccessed;
+                            auditResult.LogonType = MailBoxAuditLog.m_strLogonType;
+                            auditResult.From = MailBoxAuditLog.m_strClientIPAddress;
+                            auditResult.ToolUsed = MailBoxAuditLog.m_strClientInfoString;
+                            auditResult.DomainName = m_sourceDomainInfo.DomainName;
+                            if (!new List<string> { "Create", "Copy", "FolderBind", "MessageBind", "HardDelete", "Move", "MoveToDeletedItems", "SoftDelete", "Update", "SendAs", "SendOnBehalf" }.Contains(auditResult.Operation))
                             {
                                 continue;
                             }
                             if (string.IsNullOrEmpty(MailBoxAuditLog.m_strSourceItemSubjectsList))
                             {
-                                ttdata.SourceItemSubject = "null";
+                                auditResult.SourceItemSubject = "null";
                             }
                             else
-                                ttdata.SourceItemSubject = MailBoxAuditLog.m_strSourceItemSubjectsList;
+                                auditResult.SourceItemSubject = MailBoxAuditLog.m_strSourceItemSubjectsList;
 
                             if (string.IsNullOrEmpty(MailBoxAuditLog.m_strItemSubject)
                            )
                             {
-                                ttdata.ItemSubject = "null";
+                                auditResult.ItemSubject = "null";
                             }
                             else
-                                ttdata.ItemSubject = MailBoxAuditLog.m_strItemSubject;
+                                auditResult.ItemSubject = MailBoxAuditLog.m_strItemSubject;
 
                             if (string.IsNullOrEmpty(MailBoxAuditLog.m_strFolderPathName))
                             {
-                                ttdata.FolderPath = "null";
+                                auditResult.FolderPath = "null";
                             }
                             else
-                                ttdata.FolderPath = MailBoxAuditLog.m_strFolderPathName;
+                                auditResult.FolderPath = MailBoxAuditLog.m_strFolderPathName;
 
                             if (string.IsNullOrEmpty(MailBoxAuditLog.m_strDestFolderPathName))
                             {
-                                ttdata.DestFolderPath = "null";
+                                auditResult.DestFolderPath = "null";
                             }
                             else
-                                ttdata.DestFolderPath = MailBoxAuditLog.m_strDestFolderPathName;
+                                auditResult.DestFolderPath = MailBoxAuditLog.m_strDestFolderPathName;
 
                             if (string.IsNullOrEmpty(MailBoxAuditLog.m_strClientIPAddress))
                             {
-                                ttdata.From = "null";
+                                auditResult.From = "null";
                             }
                             else
-                                ttdata.From = MailBoxAuditLog.m_strClientIPAddress;
+                                auditResult.From = MailBoxAuditLog.m_strClientIPAddress;
 
                             if (string.IsNullOrEmpty(MailBoxAuditLog.m_strClientInfoString))
                             {
-                                ttdata.ToolUsed = "null";
+                                auditResult.ToolUsed = "null";
                             }
                             else
                             {
-                                ttdata.ToolUsed = MailBoxAuditLog.m_strClientInfoString.Trim();
-                                if (ttdata.ToolUsed == "Client=MSExchangeRPC")
+                                auditResult.ToolUsed = MailBoxAuditLog.m_strClientInfoString.Trim();
+                                if (auditResult.ToolUsed == "Client=MSExchangeRPC")
                                 {
                                     if (String.IsNullOrEmpty(MailBoxAuditLog.m_strClientProcessName))
                                     {
-                                        ttdata.ToolUsed = "null";
+                                        auditResult.ToolUsed = "null";
                                     }
                                     else
-                                        ttdata.ToolUsed = MailBoxAuditLog.m_strClientProcessName;
+                                        auditResult.ToolUsed = MailBoxAuditLog.m_strClientProcessName;
                                 }
                             }
 
-                            string tempS = "Action Performed on : " + ttdata.ActionPerformedOn + "      Action Performed by : " + ttdata.ActionPerformedBy + "      Operation : " + ttdata.Operation + "      Time of action : " + ttdata.When + "\r\n";
-                            string whatfind = ReplaceWhatColumn(ttdata.Operation, ttdata.FolderPath, ttdata.ItemSubject, ttdata.LogonType, ttdata.DomainName, tempS,ttdata.DestFolderPath,ttdata.SourceItemSubject,ttdata.From,ttdata.ToolUsed);
+                            string whatHeader = "Action Performed on : " + auditResult.ActionPerformedOn + "      Action Performed by : " + auditResult.ActionPerformedBy + "      Operation : " + auditResult.Operation + "      Time of action : " + auditResult.When + "\r\n";
+                            string what = ReplaceWhatColumn(auditResult.Operation, auditResult.FolderPath, auditResult.ItemSubject, auditResult.LogonType, auditResult.DomainName, whatHeader,auditResult.DestFolderPath,auditResult.SourceItemSubject,auditResult.From,auditResult.ToolUsed);
 
-                            ttdata.What = whatfind;
-                            if (previousTimeString == ttdata.When)
+                            auditResult.What = what;
+                            if (previousTimeString == auditResult.When)
                             {
-                                ttdata.SkipRecord = true;
+                                auditResult.SkipRecord = true;
                             }
-                            ldata.Add(ttdata);
+                            auditResultList.Add(auditResult);
 
                             dataFound = true;
 
@@ -118,88 +118,88 @@ namespace ExchBGCS
                         else if (matchfound == false && this.SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.SelectedOnly)
                         {
 
-                            string Aukey = MailBoxAuditLog.m_strMailboxOwnerUPN;
-                            if (localList.Contains(Aukey))
+                            string ownerUpn = MailBoxAuditLog.m_strMailboxOwnerUPN;
+                            if (matchedUpnList.Contains(ownerUpn))
 
                             {
-                                AuditO365Result ttdata = new AuditO365Result();
-                                ttdata.ActionPerformedOn = MailBoxAuditLog.m_strMailboxResolvedOwnerName;
-                                ttdata.ActionPerformedBy = MailBoxAuditLog.m_strLogonUserDisplayName;
-                                ttdata.Operation = MailBoxAuditLog.m_strOperation;
-                                ttdata.When = MailBoxAuditLog.m_strLastAccessed;
-                                ttdata.LogonType = MailBoxAuditLog.m_strLogonType;
-                                ttdata.From = MailBoxAuditLog.m_strClientIPAddress;
+                                AuditO365Result auditResult = new AuditO365Result();
+                                auditResult.ActionPerformedOn = MailBoxAuditLog.m_strMailboxResolvedOwnerName;
+                                auditResult.ActionPerformedBy = MailBoxAuditLog.m_strLogonUserDisplayName;
+                                auditResult.Operation = MailBoxAuditLog.m_strOperation;
+                                auditResult.When = MailBoxAuditLog.m_strLastAccessed;
+                                auditResult.LogonType = MailBoxAuditLog.m_strLogonType;
+                                auditResult.From = MailBoxAuditLog.m_strClientIPAddress;
                                 
-                                ttdata.ToolUsed = MailBoxAuditLog.m_strClientInfoString;
-                                ttdata.DomainName = m_sourceDomainInfo.DomainName;
-                                if (!new List<string> { "Create", "Copy", "FolderBind", "MessageBind", "HardDelete", "Move", "MoveToDeletedItems", "SoftDelete", "Update", "SendAs", "SendOnBehalf" }.Contains(ttdata.Operation))
+                                auditResult.ToolUsed = MailBoxAuditLog.m_strClientInfoString;
+                                auditResult.DomainName = m_sourceDomainInfo.DomainName;
+                                if (!new List<string> { "Create", "Copy", "FolderBind", "MessageBind", "HardDelete", "Move", "MoveToDeletedItems", "SoftDelete", "Update", "SendAs", "SendOnBehalf" }.Contains(auditResult.Operation))
                                 {
                                     continue;
                                 }
                                 if (string.IsNullOrEmpty(MailBoxAuditLog.m_strSourceItemSubjectsList))
                                 {
-                                    ttdata.SourceItemSubject = "null";
+                                    auditResult.SourceItemSubject = "null";
                                 }
                                 else
-                                    ttdata.SourceItemSubject = MailBoxAuditLog.m_strSourceItemSubjectsList;
+                                    auditResult.SourceItemSubject = MailBoxAuditLog.m_strSourceItemSubjectsList;
 
                                 if (string.IsNullOrEmpty(MailBoxAuditLog.m_strItemSubject)
                                )
                                 {
-                                    ttdata.ItemSubject = "null";
+                                    auditResult.ItemSubject = "null";
                                 }
                                 else
-                                    ttdata.ItemSubject = MailBoxAuditLog.m_strItemSubject;
+                                    auditResult.ItemSubject = MailBoxAuditLog.m_strItemSubject;
 
                                 if (string.IsNullOrEmpty(MailBoxAuditLog.m_strFolderPathName))
                                 {
-                                    ttdata.FolderPath = "null";
+                                    auditResult.FolderPath = "null";
                                 }
                                 else
-                                    ttdata.FolderPath = MailBoxAuditLog.m_strFolderPathName;
+                                    auditResult.FolderPath = MailBoxAuditLog.m_strFolderPathName;
 
                                 if (string.IsNullOrEmpty(MailBoxAuditLog.m_strDestFolderPathName))
                                 {
-                                    ttdata.DestFolderPath = "null";
+                                    auditResult.DestFolderPath = "null";
                                 }
                                 else
-                                    ttdata.DestFolderPath = MailBoxAuditLog.m_strDestFolderPathName;
+                                    auditResult.DestFolderPath = MailBoxAuditLog.m_strDestFolderPathName;
 
                                 if (string.IsNullOrEmpty(MailBoxAuditLog.m_strClientIPAddress))
                                 {
-                                    ttdata.From = "null";
+                                    auditResult.From = "null";
                                 }
                                 else
-                                    ttdata.From = MailBoxAuditLog.m_strClientIPAddress;
+                                    auditResult.From = MailBoxAuditLog.m_strClientIPAddress;
 
                                 if (string.IsNullOrEmpty(MailBoxAuditLog.m_strClientInfoString))
                                 {
-                                    ttdata.ToolUsed = "null";
+                                    auditResult.ToolUsed = "null";
                                 }
                                 else
                                 {
-                                    ttdata.ToolUsed = MailBoxAuditLog.m_strClientInfoString.Trim();
-                                    if (ttdata.ToolUsed == "Client=MSExchangeRPC")
+                                    auditResult.ToolUsed = MailBoxAuditLog.m_strClientInfoString.Trim();
+                                    if (auditResult.ToolUsed == "Client=MSExchangeRPC")
                                     {
                                         if (String.IsNullOrEmpty(MailBoxAuditLog.m_strClientProcessName))
                                         {
-                                            ttdata.ToolUsed = "null";
+                                            auditResult.ToolUsed = "null";
                                         }
                                         else
-                                            ttdata.ToolUsed = MailBoxAuditLog.m_strClientProcessName;
+                                            auditResult.ToolUsed = MailBoxAuditLog.m_strClientProcessName;
                                     }
                                 } 
 
-                                    string tempS = "Action Performed on : " + ttdata.ActionPerformedOn + "      Action Performed by : " + ttdata.ActionPerformedBy + "      Operation : " + ttdata.Operation + "      Time of action : " + ttdata.When + "\r\n";
-                                string whatfind = ReplaceWhatColumn(ttdata.Operation, ttdata.FolderPath, ttdata.ItemSubject, ttdata.LogonType, ttdata.DomainName, tempS,ttdata.DestFolderPath,ttdata.SourceItemSubject,ttdata.From,ttdata.ToolUsed);
+                                    string whatHeader = "Action Performed on : " + auditResult.ActionPerformedOn + "      Action Performed by : " + auditResult.ActionPerformedBy + "      Operation : " + auditResult.Operation + "      Time of action : " + auditResult.When + "\r\n";
+                                string what = ReplaceWhatColumn(auditResult.Operation, auditResult.FolderPath, auditResult.ItemSubject, auditResult.LogonType, auditResult.DomainName, whatHeader,auditResult.DestFolderPath,auditResult.SourceItemSubject,auditResult.From,auditResult.ToolUsed);
                                                                                                    
-                                ttdata.What = whatfind;
+                                auditResult.What = what;
 
-                                if (previousTimeString == ttdata.When)
+                                if (previousTimeString == auditResult.When)
                                 {
-                                    ttdata.SkipRecord = true;
+                                    auditResult.SkipRecord = true;
                                 }
-                                ldata.Add(ttdata);
+                                auditResultList.Add(auditResult);
 
                                 dataFound = true;
                             }
@@ -208,85 +208,85 @@ namespace ExchBGCS
                         else if (matchfound == false && this.SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.AllButExcludingSelected)
                         {
 
-                            string Aukey = MailBoxAuditLog.m_strMailboxOwnerUPN;
-                            if (!localList.Contains(Aukey))
+                            string ownerUpn = MailBoxAuditLog.m_strMailboxOwnerUPN;
+                            if (!matchedUpnList.Contains(ownerUpn))
 
                             {
-                                AuditO365Result ttdata = new AuditO365Result();
-                                ttdata.ActionPerformedOn = MailBoxAuditLog.m_strMailboxResolvedOwnerName;
-                                ttdata.ActionPerformedBy = MailBoxAuditLog.m_strLogonUserDisplayName;
-                                ttdata.Operation = MailBoxAuditLog.m_strOperation;
-                                ttdata.When = MailBoxAuditLog.m_strLastAccessed;
-                                ttdata.LogonType = MailBoxAuditLog.m_strLogonType;
-                                ttdata.From = MailBoxAuditLog.m_strClientIPAddress;
-                                ttdata.ToolUsed = MailBoxAuditLog.m_strClientInfoString;
-                                ttdata.DomainName = m_sourceDomainInfo.DomainName;
-                                if (new List<string> { "Create", "Copy", "FolderBind", "MessageBind", "HardDelete", "Move", "MoveToDeletedItems", "SoftDelete", "Update", "SendAs", "SendOnBehalf" }.Contains(ttdata.Operation))
+                                AuditO365Result auditResult = new AuditO365Result();
+                                auditResult.ActionPerformedOn = MailBoxAuditLog.m_strMailboxResolvedOwnerName;
+                                auditResult.ActionPerformedBy = MailBoxAuditLog.m_strLogonUserDisplayName;
+                                auditResult.Operation = MailBoxAuditLog.m_strOperation;
+                                auditResult.When = MailBoxAuditLog.m_strLastAccessed;
+                                auditResult.LogonType = MailBoxAuditLog.m_strLogonType;
+                                auditResult.From = MailBoxAuditLog.m_strClientIPAddress;
+                                auditResult.ToolUsed = MailBoxAuditLog.m_strClientInfoString;
+                                auditResult.DomainName = m_sourceDomainInfo.DomainName;
+                                if (new List<string> { "Create", "Copy", "FolderBind", "MessageBind", "HardDelete", "Move", "MoveToDeletedItems", "SoftDelete", "Update", "SendAs", "SendOnBehalf" }.Contains(auditResult.Operation))
                                 {
                                     if (string.IsNullOrEmpty(MailBoxAuditLog.m_strSourceItemSubjectsList))
                                     {
-                                        ttdata.SourceItemSubject = "null";
+                                        auditResult.SourceItemSubject = "null";
                                     }
                                     else
-                                        ttdata.SourceItemSubject = MailBoxAuditLog.m_strSourceItemSubjectsList;
+                                        auditResult.SourceItemSubject = MailBoxAuditLog.m_strSourceItemSubjectsList;
 
                                     if (string.IsNullOrEmpty(MailBoxAuditLog.m_strItemSubject)
                                    )
                                     {
-                                        ttdata.ItemSubject = "null";
+                                        auditResult.ItemSubject = "null";
                                     }
                                     else
-                                        ttdata.ItemSubject = MailBoxAuditLog.m_strItemSubject;
+                                        auditResult.ItemSubject = MailBoxAuditLog.m_strItemSubject;
 
                                     if (string.IsNullOrEmpty(MailBoxAuditLog.m_strFolderPathName))
                                     {
-                                        ttdata.FolderPath = "null";
+                                        auditResult.FolderPath = "null";
                                     }
                                     else
-                                        ttdata.FolderPath = MailBoxAuditLog.m_strFolderPathName;
+                                        auditResult.FolderPath = MailBoxAuditLog.m_strFolderPathName;
 
                                     if (string.IsNullOrEmpty(MailBoxAuditLog.m_strDestFolderPathName))
                                     {
-                                        ttdata.DestFolderPath = "null";
+                                        auditResult.DestFolderPath = "null";
                                     }
                                     else
-                                        ttdata.DestFolderPath = MailBoxAuditLog.m_strDestFolderPathName;
+                                        auditResult.DestFolderPath = MailBoxAuditLog.m_strDestFolderPathName;
 
                                     if (string.IsNullOrEmpty(MailBoxAuditLog.m_strClientIPAddress))
                                     {
-                                        ttdata.From = "null";
+                                        auditResult.From = "null";
                                     }
                                     else
-                                        ttdata.From = MailBoxAuditLog.m_strClientIPAddress;
+                                        auditResult.From = MailBoxAuditLog.m_strClientIPAddress;
 
                                     if (string.IsNullOrEmpty(MailBoxAuditLog.m_strClientInfoString))
                                     {
-                                        ttdata.ToolUsed = "null";
+                                        auditResult.ToolUsed = "null";
                                     }
                                     else
                                     {
-                                        ttdata.ToolUsed = MailBoxAuditLog.m_strClientInfoString.Trim();
-                                        if (ttdata.ToolUsed == "Client=MSExchangeRPC")
+                                        auditResult.ToolUsed = MailBoxAuditLog.m_strClientInfoString.Trim();
+                                        if (auditResult.ToolUsed == "Client=MSExchangeRPC")
                                         {
                                             if (String.IsNullOrEmpty(MailBoxAuditLog.m_strClientProcessName))
                                             {
-                                                ttdata.ToolUsed = "null";
+                                                auditResult.ToolUsed = "null";
                                             }
                                             else
-                                                ttdata.ToolUsed = MailBoxAuditLog.m_strClientProcessName;
+                                                auditResult.ToolUsed = MailBoxAuditLog.m_strClientProcessName;
                                         }
                                     }
 
-                                        string tempS = "Action Performed on : " + ttdata.ActionPerformedOn + "      Action Performed by : " + ttdata.ActionPerformedBy + "      Operation : " + ttdata.Operation + "      Time of action : " + ttdata.When + "\r\n";
-                                    string whatfind = ReplaceWhatColumn(ttdata.Operation, ttdata.FolderPath, ttdata.ItemSubject, ttdata.LogonType, ttdata.DomainName, tempS,ttdata.DestFolderPath,ttdata.SourceItemSubject,ttdata.From,ttdata.ToolUsed);
+                                        string whatHeader = "Action Performed on : " + auditResult.ActionPerformedOn + "      Action Performed by : " + auditResult.ActionPerformedBy + "      Operation : " + auditResult.Operation + "      Time of action : " + auditResult.When + "\r\n";
+                                    string what = ReplaceWhatColumn(auditResult.Operation, auditResult.FolderPath, auditResult.ItemSubject, auditResult.LogonType, auditResult.DomainName, whatHeader,auditResult.DestFolderPath,auditResult.SourceItemSubject,auditResult.From,auditResult.ToolUsed);
         
-                                    ttdata.What = whatfind;
+                                    auditResult.What = what;
 
-                                    if (previousTimeString == ttdata.When)
+                                    if (previousTimeString == auditResult.When)
                                     {
-                                        ttdata.SkipRecord = true;
+                                        auditResult.SkipRecord = true;
                                     }
-                                    ldata.Add(ttdata);
+                                    auditResultList.Add(auditResult);
                                     dataFound = true;
                                 }
                             }
@@ -311,14 +311,14 @@ namespace ExchBGCS
                 m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "MailboxAccessAudit", DateTime.Now, exc.Message, exc.StackTrace);
 
                 if (exc.InnerException != null)
-                    m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "MailboxAccessAudit", DateTime.Now,  exc.InnerException.Message.ToString()  + m_sourceDomainInfo.DomainName, Convert.ToString(exc.InnerException.StackTrace));
+                    m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "MailboxAccessAudit", DateTime.Now,  exc.InnerException.Message  + m_sourceDomainInfo.DomainName, Convert.ToString(exc.InnerException.StackTrace));
                 e.Success = false;
                 e.ErrorString = exc.Message;
                 ExchangeAuditCompleteMBA(m_sourceDomainInfo, e);
                 return;
             }
             e.Success = true;
-            e.AuditDataListMBA = ldata;
+            e.AuditDataListMBA = auditResultList;
             ExchangeAuditCompleteMBA(m_sourceDomainInfo, e);
         }
 
@@ -345,32 +345,32 @@ namespace ExchBGCS
 
             public CSqlLiteHandlerResolveUserId(string strTanentId)
             {
-                string TempPath = Application.ExecutablePath;
-                int Index = TempPath.LastIndexOf(Path.DirectorySeparatorChar);
-                TempPath = TempPath.Substring(0, Index);
+                string strDbPath = Application.ExecutablePath;
+                int ind = strDbPath.LastIndexOf(Path.DirectorySeparatorChar);
+                strDbPath = strDbPath.Substring(0, ind);
 
-                if (TempPath[TempPath.Length - 1] != '\\')
+                if (strDbPath[strDbPath.Length - 1] != '\\')
                 {
-                    TempPath = TempPath + "\\";
+                    strDbPath = strDbPath + "\\";
                 }
 
-                TempPath = TempPath + "ProcessedDb" + @"\";
+                strDbPath = strDbPath + "ProcessedDb" + @"\";
 
-                if (Directory.Exists(TempPath) == false)
+                if (Directory.Exists(strDbPath) == false)
                 {
-                    Directory.CreateDirectory(TempPath);
+                    Directory.CreateDirectory(strDbPath);
                 }
 
-                TempPath = TempPath + strTanentId;
+                strDbPath = strDbPath + strTanentId;
 
 
-                if (File.Exists(TempPath))
+                if (File.Exists(strDbPath))
                 {
-                    m_objSQLite = new System.Data.SQLite.SQLiteConnection("Data Source=" + "\"" + TempPath + "\"" + ";Version=3;");
+                    m_objSQLite = new System.Data.SQLite.SQLiteConnection("Data Source=" + "\"" + strDbPath + "\"" + ";Version=3;");
                 }
                 else
                 {
-                    m_objSQLite = new SQLiteConnection("Data Source=" + "\"" + TempPath + "\"" + ";Version=3;New = true");
+                    m_objSQLite = new SQLiteConnection("Data Source=" + "\"" + strDbPath + "\"" + ";Version=3;New = true");
                 }
 
 
@@ -502,7 +502,6 @@ namespace ExchBGCS
             
             public string GetLogonType(string str)
             {
-                string st = str;
                 if (str == "0")
                     return "Owner";
                 else if (str == "1")
@@ -511,7 +510,7 @@ namespace ExchBGCS
                     return "Delegated";
                 else if (str == "6")
                     return "DelegatedAdmin";
-                return st;
+                return str;
             }
 
         }
