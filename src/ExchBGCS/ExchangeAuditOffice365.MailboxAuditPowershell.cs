@@ -46,8 +46,8 @@ namespace ExchBGCS
                     {
                         splitString = objectPath;
                     }
-                    splitString = splitString.Split('\\').Last().ToString();
-                    splitString = splitString.Split('/').Last().ToString(); // This for when user is moved or email is sent to a different user self folder in case of admin
+                    splitString = splitString.Split('\\').Last();
+                    splitString = splitString.Split('/').Last(); // This for when user is moved or email is sent to a different user self folder in case of admin
                     if (!string.IsNullOrEmpty(splitString) && splitString[0] == '\\') // If the source folder or destination folder path does not have name, in that case i am finding the name and it the name is present in the folder path.
                     {
                         splitString = splitString.Remove(0, 1);
@@ -77,7 +77,7 @@ namespace ExchBGCS
         {
             ExchangeAuditFinishEventArgsMBA FinishArgsMBA = new ExchangeAuditFinishEventArgsMBA();
 
-            List<AuditO365Result> m_AllDataList = new List<AuditO365Result>();
+            List<AuditO365Result> allDataList = new List<AuditO365Result>();
 
             string strLastAccessdTimeFilter = string.Empty;
             string strNewLastAccessdTime = string.Empty;
@@ -141,7 +141,7 @@ namespace ExchBGCS
                             // *********************************************************************//
 
                             string previousRecordLstAccessedTime = RegistryUtility.GetLastModifiedRecordTimeMBA(m_sourceDomainInfo.DomainName, m_errorAndLog);
-                            string previousRecordLstAccessedTime1 = previousRecordLstAccessedTime;
+                            string savedLastAccessedTime = previousRecordLstAccessedTime;
 
                             if (!string.IsNullOrEmpty(previousRecordLstAccessedTime))
                             {
@@ -158,7 +158,7 @@ namespace ExchBGCS
                                 previousRecordLstAccessedTime = DateTime.Parse(PSObjColl.Last().Members["LastAccessed"].Value.ToString()).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
 
                                 // Check to avoid any duplication if exact LastAccessd time is not big enough to differentiate the record.
-                                if (previousRecordLstAccessedTime1 == previousRecordLstAccessedTime)
+                                if (savedLastAccessedTime == previousRecordLstAccessedTime)
                                 {
                                     DateTime dtLastAccessTime = DateTime.Parse(PSObjColl.Last().Members["LastAccessed"].Value.ToString());
                                     dtLastAccessTime = dtLastAccessTime.AddSeconds(1);
@@ -178,7 +178,7 @@ namespace ExchBGCS
                             while (PSObjColl.Count > 0)
                             {
                                 string lastAccessTime = DateTime.Parse(PSObjColl.Last().Members["LastAccessed"].Value.ToString()).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
-                                if (previousRecordLstAccessedTime1 == lastAccessTime)
+                                if (savedLastAccessedTime == lastAccessTime)
                                 {
                                     PSObjColl.Remove(PSObjColl.Last());
                                 }
@@ -219,15 +219,15 @@ namespace ExchBGCS
                     }
                 }
                 bool isRecord = false;
-                List<string> smtpList = new List<string>();
-                bool isAuditForEvtaRo = false;
-                isAuditForEvtaRo = IsMailboxFilterMBA(SourceDomainInfo.MailboxesToAuditSelectionRule, SourceDomainInfo.MailboxesToAudit, SourceDomainInfo.ClientID, SourceDomainInfo.SecretKey, SourceDomainInfo.Modern_DomainName, ref smtpList);
+                List<string> upnList = new List<string>();
+                bool matchFound = false;
+                matchFound = IsMailboxFilterMBA(SourceDomainInfo.MailboxesToAuditSelectionRule, SourceDomainInfo.MailboxesToAudit, SourceDomainInfo.ClientID, SourceDomainInfo.SecretKey, SourceDomainInfo.Modern_DomainName, ref upnList);
 
                 if (PSObjColl.Count > 0)
                 {
                     foreach (var auditLogObject in PSObjColl)
                     {
-                        if (isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.All)
+                        if (matchFound && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.All)
                         {
                             AuditO365Result aoResult = new AuditO365Result();
                             aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();
@@ -314,7 +314,7 @@ namespace ExchBGCS
                             {
                                 aoResult.SkipRecord = true;
                             }
-                            m_AllDataList.Add(aoResult);
+                            allDataList.Add(aoResult);
                             isRecord = true;
 
                             CMailBoxAuditLogList mailBoxAuditLogList = new CMailBoxAuditLogList();
@@ -336,10 +336,10 @@ namespace ExchBGCS
                             mailBoxAuditLogList.m_strMailboxOwnerUPN = user_UPN;
                             objCMailBoxAuditLogListList.Add(mailBoxAuditLogList);
                         }
-                        if (!isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.SelectedOnly)
+                        if (!matchFound && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.SelectedOnly)
                         {
                             string MailboxOwnerUPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value)?.ToString();
-                            if (smtpList.Contains(MailboxOwnerUPN))
+                            if (upnList.Contains(MailboxOwnerUPN))
                             {
                                 AuditO365Result aoResult = new AuditO365Result();
                                 aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();
@@ -422,7 +422,7 @@ namespace ExchBGCS
                                 {
                                     aoResult.SkipRecord = true;
                                 }
-                                m_AllDataList.Add(aoResult);
+                                allDataList.Add(aoResult);
                                 isRecord = true;
 
                                 CMailBoxAuditLogList mailBoxAuditLogList = new CMailBoxAuditLogList();
@@ -445,10 +445,10 @@ namespace ExchBGCS
                                 objCMailBoxAuditLogListList.Add(mailBoxAuditLogList);
                             }
                         }
-                        if (!isAuditForEvtaRo && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.AllButExcludingSelected)
+                        if (!matchFound && SourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.AllButExcludingSelected)
                         {
                             string MailboxOwnerUPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value)?.ToString();
-                            if (!smtpList.Contains(MailboxOwnerUPN))
+                            if (!upnList.Contains(MailboxOwnerUPN))
                             {
                                 AuditO365Result aoResult = new AuditO365Result();
                                 aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();
@@ -531,7 +531,7 @@ namespace ExchBGCS
                                 {
                                     aoResult.SkipRecord = true;
                                 }
-                                m_AllDataList.Add(aoResult);
+                                allDataList.Add(aoResult);
                                 isRecord = true;
 
                                 CMailBoxAuditLogList mailBoxAuditLogList = new CMailBoxAuditLogList();
@@ -560,7 +560,7 @@ namespace ExchBGCS
                 }//if count > 0
 
                 //<Dispose>
-                smtpList = null;
+                upnList = null;
                 PSObjColl = null;
                 psCredential = null;
                 GC.Collect();
@@ -582,7 +582,7 @@ namespace ExchBGCS
                 m_errorAndLog.WriteLog(LogType.Error, MethodBase.GetCurrentMethod().DeclaringType.Name, "MailboxAccessAudit", DateTime.Now, ex.Message, ex.StackTrace);
                 if (ex.InnerException != null)
                 {
-                    m_errorAndLog.WriteLog(LogType.Error, MethodBase.GetCurrentMethod().DeclaringType.Name, "MailboxAccessAudit", DateTime.Now, ex.InnerException.Message.ToString() + m_sourceDomainInfo.DomainName, ex.InnerException.StackTrace.ToString());
+                    m_errorAndLog.WriteLog(LogType.Error, MethodBase.GetCurrentMethod().DeclaringType.Name, "MailboxAccessAudit", DateTime.Now, ex.InnerException.Message + m_sourceDomainInfo.DomainName, ex.InnerException.StackTrace.ToString());
                 }
                 FinishArgsMBA.Success = false;
                 FinishArgsMBA.ErrorString = ex.Message;
@@ -590,7 +590,7 @@ namespace ExchBGCS
                 return;
             }
             FinishArgsMBA.Success = true;
-            FinishArgsMBA.AuditDataListMBA = m_AllDataList;
+            FinishArgsMBA.AuditDataListMBA = allDataList;
             ExchangeAuditCompleteMBA(m_sourceDomainInfo, FinishArgsMBA);
         }
         #endregion
