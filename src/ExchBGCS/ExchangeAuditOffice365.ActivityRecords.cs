@@ -115,20 +115,19 @@ namespace ExchBGCS
                                     string strLogonType = log.LogonType;
                                     if (strLogonType == "0" || strLogonType == "1" || strLogonType == "2" || strLogonType == "6")
                                     {
-                                        String string_UserId = log.UserId;
+                                        String strUserId = log.UserId;
 
-                                        if (string_UserId.IndexOf("S-1-5-") == 0)
+                                        if (strUserId.IndexOf("S-1-5-") == 0)
                                         {
-                                            m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "JSONPARSE", System.DateTime.Now, "GOT SID 1", string_UserId);
-                                            string sSID = string_UserId;
-                                            if (sSID.Length < 18)
+                                            m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "JSONPARSE", System.DateTime.Now, "GOT SID 1", strUserId);
+                                            if (strUserId.Length < 18)
                                             {
-                                                m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "JSONPARSE", System.DateTime.Now, "GOT SID 2", string_UserId);
+                                                m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "JSONPARSE", System.DateTime.Now, "GOT SID 2", strUserId);
                                                 continue;
                                             }
                                             else
                                             {
-                                                m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "JSONPARSE", System.DateTime.Now, "GOT SID 3", string_UserId);
+                                                m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "JSONPARSE", System.DateTime.Now, "GOT SID 3", strUserId);
                                             }
                                         }
                                       

@@ -92,9 +92,9 @@ namespace ExchBGCS
                                             string id = user.id;
                                             id = ConvertIdToSID(id);
                                             id = id.ToUpper();
-                                            string xx = user.userPrincipalName;
+                                            string userPrincipalName = user.userPrincipalName;
                                            
-                                            objCSqlLiteHandlerResolveUserId.InsertRecord(id, xx);
+                                            objCSqlLiteHandlerResolveUserId.InsertRecord(id, userPrincipalName);
 
                                         }
 
@@ -149,7 +149,7 @@ namespace ExchBGCS
                     }
 
                 }
-                public CSqlLiteHandler(string strTanentId, ErrorAndLog errorAndLog)
+                public CSqlLiteHandler(string strDbFileName, ErrorAndLog errorAndLog)
                 {
                     m_errorAndLog = errorAndLog;
                     string strDestinationPath = Application.ExecutablePath;
@@ -164,7 +164,7 @@ namespace ExchBGCS
                     {
                         Directory.CreateDirectory(strDestinationPath);
                     }
-                    strDestinationPath += strTanentId;
+                    strDestinationPath += strDbFileName;
 
                     if (File.Exists(strDestinationPath))
                     {
