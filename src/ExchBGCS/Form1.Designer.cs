@@ -30,7 +30,7 @@ namespace ExchBGCS
             this.bgWorkerMBUpdater = new System.ComponentModel.BackgroundWorker();
             this.bgWorkerMBAPrepareAudit = new System.ComponentModel.BackgroundWorker();
             this.bgWorkerMBAAudit = new System.ComponentModel.BackgroundWorker();
-            this.bgWokerSqlDataFillerMBA = new System.ComponentModel.BackgroundWorker();
+            this.bgWorkerSqlDataFillerMBA = new System.ComponentModel.BackgroundWorker();
             this.SuspendLayout();
             // 
             // bgWorkerAuditO365
@@ -49,9 +49,9 @@ namespace ExchBGCS
             // 
             this.bgWorkerMBUpdater.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgWorkerMBUpdater_DoWork);
             // 
-            // bgWokerSqlDataFillerMBA
+            // bgWorkerSqlDataFillerMBA
             // 
-            this.bgWokerSqlDataFillerMBA.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgWorkerSqlDataFillerMBA_DoWork);
+            this.bgWorkerSqlDataFillerMBA.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgWorkerSqlDataFillerMBA_DoWork);
             // 
             // Form1
             // 
@@ -78,6 +78,6 @@ namespace ExchBGCS
         private System.ComponentModel.BackgroundWorker bgWorkerMBUpdater;
         private System.ComponentModel.BackgroundWorker bgWorkerMBAPrepareAudit;
         private System.ComponentModel.BackgroundWorker bgWorkerMBAAudit;
-        private System.ComponentModel.BackgroundWorker bgWokerSqlDataFillerMBA;
+        private System.ComponentModel.BackgroundWorker bgWorkerSqlDataFillerMBA;
     }
 }

@@ -36,7 +36,7 @@ namespace ExchBGCS
 
             bgWorkerMBAPrepareAudit.RunWorkerAsync();
             bgWorkerMBAAudit.RunWorkerAsync();
-            bgWokerSqlDataFillerMBA.RunWorkerAsync();
+            bgWorkerSqlDataFillerMBA.RunWorkerAsync();
 
             m_DomainsWaitingQueue = new WaitingQueue<SourceDomainInfo>();
             m_DomainsUnderProcessingQueue = new List<string>();
@@ -117,7 +117,7 @@ namespace ExchBGCS
 
         #endregion
 
-        #region Methodss
+        #region Methods
 
         private void ExchangeAuditCompleteMBA(object sender, ExchangeAuditFinishEventArgsMBA e)
         {
@@ -151,7 +151,7 @@ namespace ExchBGCS
             if (!strPath.EndsWith("\\"))
                 strPath = strPath + "\\";
 
-            string strAppPath = Directory.GetParent(strPath).Parent.FullName.ToString();
+            string strAppPath = Directory.GetParent(strPath).Parent.FullName;
             strCommonPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             if (!Directory.Exists(strCommonPath))
@@ -192,7 +192,7 @@ namespace ExchBGCS
                         if (!strPath.EndsWith("\\"))
                             strPath = strPath + "\\";
 
-                        string strAppPath = Directory.GetParent(strPath).Parent.FullName.ToString();
+                        string strAppPath = Directory.GetParent(strPath).Parent.FullName;
                         string strCommonPath = strDomainName + "(Exchange Online)\\DT_INST_FAILD_MBA\\";
                         string strFinalPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
@@ -201,22 +201,21 @@ namespace ExchBGCS
                         {
                             /// Getting All Xml Dump Files
                             string[] strFilesName = Directory.GetFiles(strFinalPath, "*.xml");
-                            foreach (string str in strFilesName)
+                            foreach (string strDumpFile in strFilesName)
                             {
                                 string strErrorMessage = string.Empty;
 
                                 using (SourceDomainInfo objSourceDomainInfo = RegistryUtility.GetSourceDomainInfo(strDomainName, m_ErrorAndLog, ref strErrorMessage))
                                 {
                                     if (string.IsNullOrEmpty(objSourceDomainInfo.BackupDumpFilePath))
-                                        objSourceDomainInfo.BackupDumpFilePath = str;
+                                        objSourceDomainInfo.BackupDumpFilePath = strDumpFile;
 
-                                    string sqliteVersion = string.Empty;
                                     SqlConnectionStringBuilder SCSB = new SqlConnectionStringBuilder(objSourceDomainInfo.SqlConnectionString);
                                     string strMasterConnectionString = Common.GetMasterConnectionString(SCSB.DataSource, SCSB.UserID, SCSB.Password);
-                                    string SqlExactVersion = string.Empty;
+                                    string strSqlErrorMessage = string.Empty;
 
                                     /// Checking Sql Connection
-                                    if (SqlUtility.ValidateSqlConnection(strMasterConnectionString, ref SqlExactVersion))
+                                    if (SqlUtility.ValidateSqlConnection(strMasterConnectionString, ref strSqlErrorMessage))
                                     {
                                         using (SqlUtility objSqlUtility = new SqlUtility())
                                         {
@@ -411,7 +410,7 @@ namespace ExchBGCS
             if (!strPath.EndsWith("\\"))
                 strPath = strPath + "\\";
 
-            string strAppPath = Directory.GetParent(strPath).Parent.FullName.ToString();
+            string strAppPath = Directory.GetParent(strPath).Parent.FullName;
             strCommonPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             if (!Directory.Exists(strCommonPath))
@@ -454,14 +453,14 @@ namespace ExchBGCS
 
                         string strAppPath = Directory.GetParent(strPath).Parent.FullName;
                         string strCommonPath = strDomainName + "(Exchange Online)\\DT_INST_FAILD\\";
-                        string strFinalPath = (strAppPath.ToString() + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
+                        string strFinalPath = (strAppPath + "\\" + strCommonPath).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
                         /// Check For Exhchange Installation Failed Folder
                         if (Directory.Exists(strFinalPath))
                         {
                             /// Getting All Xml Dump Files
                             string[] strFilesName = Directory.GetFiles(strFinalPath, "*.xml");
-                            foreach (string str in strFilesName)
+                            foreach (string strDumpFile in strFilesName)
                             {
                                 string strErrorMessage = string.Empty;
 
@@ -469,15 +468,14 @@ namespace ExchBGCS
                                 {
 
                                     if (string.IsNullOrEmpty(objSourceDomainInfo.BackupDumpFilePath))
-                                        objSourceDomainInfo.BackupDumpFilePath = str;
+                                        objSourceDomainInfo.BackupDumpFilePath = strDumpFile;
 
-                                    string sqliteVersion = string.Empty;
                                     SqlConnectionStringBuilder SCSB = new SqlConnectionStringBuilder(objSourceDomainInfo.SqlConnectionString);
                                     string strMasterConnectionString = Common.GetMasterConnectionString(SCSB.DataSource, SCSB.UserID, SCSB.Password);
-                                    string SqlExactVersion = string.Empty;
+                                    string strSqlErrorMessage = string.Empty;
 
                                     /// Checking Sql Connection
-                                    if (SqlUtility.ValidateSqlConnection(strMasterConnectionString, ref SqlExactVersion))
+                                    if (SqlUtility.ValidateSqlConnection(strMasterConnectionString, ref strSqlErrorMessage))
                                     {
                                         using (SqlUtility objSqlUtility = new SqlUtility())
                                         {
@@ -530,30 +528,30 @@ namespace ExchBGCS
 
                             if ((DateTime.Now - dtLastUpdateDateTime).TotalHours > 12 || string.IsNullOrEmpty(strLastUpdateDateTime))
                             {
-                                string Path = Assembly.GetEntryAssembly().Location;
+                                string strPath = Assembly.GetEntryAssembly().Location;
 
-                                if (!Path.EndsWith("\\"))
-                                    Path = Path + "\\";
+                                if (!strPath.EndsWith("\\"))
+                                    strPath = strPath + "\\";
 
-                                if (Directory.Exists((Directory.GetParent(Path).Parent.FullName + "\\" + strDomain + "(Exchange Online)").Replace('\\', System.IO.Path.DirectorySeparatorChar)))
+                                if (Directory.Exists((Directory.GetParent(strPath).Parent.FullName + "\\" + strDomain + "(Exchange Online)").Replace('\\', System.IO.Path.DirectorySeparatorChar)))
                                 {
                                     /// Get No. Of MB
-                                    long MB = 0;
+                                    long mailboxCount = 0;
                                     try
                                     {
                                         /// In case of All Mailboxes
                                         if (objSourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.All)
                                         {
-                                            MB = ValidateCredentials(objSourceDomainInfo.ClientID, objSourceDomainInfo.SecretKey, objSourceDomainInfo.Modern_DomainName, m_ErrorAndLog);
-                                            RegistryUtility.SetMailboxCount(objSourceDomainInfo.DomainName, MB.ToString(), m_ErrorAndLog);
+                                            mailboxCount = ValidateCredentials(objSourceDomainInfo.ClientID, objSourceDomainInfo.SecretKey, objSourceDomainInfo.Modern_DomainName, m_ErrorAndLog);
+                                            RegistryUtility.SetMailboxCount(objSourceDomainInfo.DomainName, mailboxCount.ToString(), m_ErrorAndLog);
                                         }
                                         /// In case of All Mailboxes but Excluding
                                         else if (objSourceDomainInfo.MailboxesToAuditSelectionRule == MailboxesToAuditSelectionRule.AllButExcludingSelected)
                                         {                                            
-                                            MB = ValidateCredentials(objSourceDomainInfo.ClientID, objSourceDomainInfo.SecretKey, objSourceDomainInfo.Modern_DomainName, m_ErrorAndLog);
+                                            mailboxCount = ValidateCredentials(objSourceDomainInfo.ClientID, objSourceDomainInfo.SecretKey, objSourceDomainInfo.Modern_DomainName, m_ErrorAndLog);
                                             
-                                            MB = MB - objSourceDomainInfo.MailboxesToAudit.Count + 1;
-                                            RegistryUtility.SetMailboxCount(objSourceDomainInfo.DomainName, MB.ToString(), m_ErrorAndLog);
+                                            mailboxCount = mailboxCount - objSourceDomainInfo.MailboxesToAudit.Count + 1;
+                                            RegistryUtility.SetMailboxCount(objSourceDomainInfo.DomainName, mailboxCount.ToString(), m_ErrorAndLog);
                                         }
                                         RegistryUtility.SetMbUpdateTime(objSourceDomainInfo.DomainName, DateTime.Now.ToString(), m_ErrorAndLog);
                                     }
@@ -588,19 +586,19 @@ namespace ExchBGCS
                 if (authenticationResultTask == null)
                     return 0;
 
-                string strKey = authenticationResultTask.Result.AccessToken;
-                strKey = "Bearer " + strKey;
+                string token = authenticationResultTask.Result.AccessToken;
+                token = "Bearer " + token;
 
 
-                SecureString strdentifier = new SecureString();
+                SecureString securePassword = new SecureString();
 
                 //Adding username and password to secure string
-                foreach (char ch in strKey)
+                foreach (char ch in token)
                 {
-                    strdentifier.AppendChar(ch);
+                    securePassword.AppendChar(ch);
                 }
 
-                PSCredential creds = new PSCredential(LoginUsr, strdentifier);
+                PSCredential creds = new PSCredential(LoginUsr, securePassword);
 
                 WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri(Common.DefaultO365EndPointUri + "&BasicAuthToOAuthConversion=true"), Common.DefaultO365SchemaUri, creds);
                 connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
@@ -617,15 +615,15 @@ namespace ExchBGCS
                         string[] strSelectFields = { "identity" };
 
                         /// Getting All Mailboxes
-                        Command com = new Command("Get-Mailbox");
-                        com.Parameters.Add("ResultSize", "unlimited");
+                        Command getMailbox = new Command("Get-Mailbox");
+                        getMailbox.Parameters.Add("ResultSize", "unlimited");
 
                         /// Selecting only entry ID
-                        Command setValue = new Command("Select-Object");
-                        setValue.Parameters.Add("Property", strSelectFields);
+                        Command selectObject = new Command("Select-Object");
+                        selectObject.Parameters.Add("Property", strSelectFields);
 
-                        cmd.Commands.Add(com);
-                        cmd.Commands.Add(setValue);
+                        cmd.Commands.Add(getMailbox);
+                        cmd.Commands.Add(selectObject);
 
                         result = cmd.Invoke().Count; 
                         // Clear the reference to the pipelines

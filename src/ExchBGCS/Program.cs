@@ -15,9 +15,9 @@ namespace ExchBGCS
 
             var mutexId = "{6a3f0dff-d8a9-49ff-b9b7-cbf136838869}";
 
-            using (Mutex MyMtx = new Mutex(false, "Global\\" + mutexId))
+            using (Mutex mutex = new Mutex(false, "Global\\" + mutexId))
             {
-                if (!MyMtx.WaitOne(0, false))
+                if (!mutex.WaitOne(0, false))
                 {
                     return;
                 }

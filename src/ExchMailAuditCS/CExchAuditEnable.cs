@@ -34,15 +34,15 @@ namespace ExchMailAuditCS
 
             AuthenticationContext authContext = new AuthenticationContext("https://login.windows.net/" + m_strModernDomainName);
             ClientCredential clientCredential = new ClientCredential(m_strClientID, m_strSecretKey);
-            string strKey = "Bearer " + authContext.AcquireTokenAsync("https://outlook.office365.com", clientCredential).Result.AccessToken;
+            string token = "Bearer " + authContext.AcquireTokenAsync("https://outlook.office365.com", clientCredential).Result.AccessToken;
 
-            SecureString strdentifier = new SecureString();
-            foreach (char ch in strKey)
+            SecureString securePassword = new SecureString();
+            foreach (char ch in token)
             {
-                strdentifier.AppendChar(ch);
+                securePassword.AppendChar(ch);
             }
 
-            PSCredential creds = new PSCredential(m_strClientID + "@" + m_strModernDomainName, strdentifier);
+            PSCredential creds = new PSCredential(m_strClientID + "@" + m_strModernDomainName, securePassword);
             WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri(m_strEndPointUri + "&BasicAuthToOAuthConversion=true"), Common.DefaultO365SchemaUri, creds);
             connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
             connectionInfo.MaximumConnectionRedirectionCount = 40;
@@ -89,9 +89,9 @@ namespace ExchMailAuditCS
             {
                 using (Pipeline cmd = runSpace.CreatePipeline())
                 {
-                    Command com = new Command("Get-Mailbox");
-                    com.Parameters.Add("ResultSize", "unlimited");
-                    cmd.Commands.Add(com);
+                    Command getMailbox = new Command("Get-Mailbox");
+                    getMailbox.Parameters.Add("ResultSize", "unlimited");
+                    cmd.Commands.Add(getMailbox);
 
                     foreach (PSObject mailbox in cmd.Invoke())
                     {
