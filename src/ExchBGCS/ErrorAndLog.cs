@@ -101,7 +101,7 @@ namespace ExchBGCS
                         baseNode = xDoc.CreateElement(logType.ToString());
                         xDoc.AppendChild(baseNode);
                     }
-                    string nodeName = ((int)logType == 0) ? "Error_" : "Info_";
+                    string nodeName = (logType == LogType.Error) ? "Error_" : "Info_";
                     nodeName += timeOfLog.ToString("MM_dd_yyyy_hh_mm_ss_tt");
                     XmlNode logTypeNode = xDoc.CreateElement(nodeName);
                     baseNode.AppendChild(logTypeNode);
@@ -115,12 +115,12 @@ namespace ExchBGCS
 
                     XmlNode messageOrErrorNode = xDoc.CreateElement("ErrorOrMsg");
                     XmlAttribute typeAttr = xDoc.CreateAttribute("Type");
-                    typeAttr.Value = ((int)logType == 0) ? "Error" : "Info";
+                    typeAttr.Value = (logType == LogType.Error) ? "Error" : "Info";
                     messageOrErrorNode.InnerText = errorString;
                     messageOrErrorNode.Attributes.Append(typeAttr);
                     logTypeNode.AppendChild(messageOrErrorNode);
 
-                    if ((int)logType == 0)
+                    if (logType == LogType.Error)
                     {
                         XmlNode stackTraceNode = xDoc.CreateElement("StackTrace");
                         stackTraceNode.InnerText = HttpUtility.HtmlEncode(stackTrace);
@@ -158,9 +158,9 @@ namespace ExchBGCS
         {
             try
             {
-                string expathn = Common.ExecutionPath;
-                expathn = expathn.EndsWith(@"\") ? expathn : (expathn + @"\");
-                string path = Directory.GetParent(expathn).Parent.FullName + @"\" + Common.AlterUrlToFileName(strDomain) + @"(Exchange Online)" + @"\" + @"ExchangeOnlineErrorLogs";
+                string executionPath = Common.ExecutionPath;
+                executionPath = executionPath.EndsWith(@"\") ? executionPath : (executionPath + @"\");
+                string path = Directory.GetParent(executionPath).Parent.FullName + @"\" + Common.AlterUrlToFileName(strDomain) + @"(Exchange Online)" + @"\" + @"ExchangeOnlineErrorLogs";
                 if (Directory.Exists(path))
                 {
                     path += @"\CollectionActivityLogs.txt";

@@ -70,13 +70,13 @@ namespace ExchBGCS
         }
         public static int GetWaitInterval(ErrorAndLog errorAndLog)
         {
-            int waitInveralSecond = 5;
+            int waitIntervalMinutes = 5;
             try
             {
                 string strSubKey = Common.RegistryDefaultExchDomainsList;
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(strSubKey))
                 {
-                   int.TryParse(key.GetValue("m_strTimeIntervel", null).ToString(), out waitInveralSecond);
+                   int.TryParse(key.GetValue("m_strTimeIntervel", null).ToString(), out waitIntervalMinutes);
                 }
             }
             catch (Exception exe)
@@ -84,7 +84,7 @@ namespace ExchBGCS
                 errorAndLog.WriteLog(LogType.Error, "RegistryUtility", "GetWaitInterval", DateTime.Now, exe.Message, exe.StackTrace);
 
             }
-            return waitInveralSecond;
+            return waitIntervalMinutes;
         }
         public static string GetLastModifiedRecordTime(string domainName, ErrorAndLog errorAndLog)
         {

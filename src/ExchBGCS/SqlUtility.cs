@@ -197,7 +197,6 @@ namespace ExchBGCS
 
                         foreach (var auditDataResult in auditData.AuditData)
                         {
-                            string failedReason = string.Empty;
                             try
                             {
                                 if (InsertDataToSql(sqlConn, auditDataResult, auditData.SourceDomainInfo))
@@ -285,7 +284,6 @@ namespace ExchBGCS
                     foreach (AuditO365Result auditDataResult in auditData.AuditData)
                     {
                         XmlNode nodeChild = doc.CreateElement("AuditInfo");
-                        string commandletParameter = string.Empty;
 
 
                         XmlNode domainNode = doc.CreateElement("Domain");
@@ -367,20 +365,20 @@ namespace ExchBGCS
 
         private Tuple<string, string> CompareMembers(string[] oldValues, string[] newValues)
         {
-            string output = string.Empty;
-            string refiendOutPut = string.Empty;
-            var intersece = oldValues.Except(newValues);
+            string added = string.Empty;
+            string removed = string.Empty;
+            var removedValues = oldValues.Except(newValues);
             foreach (var currVal in newValues.Except(oldValues))
             {
-                output = output + currVal + "; ";
+                added = added + currVal + "; ";
             }
 
-            foreach (var currVal in intersece)
+            foreach (var currVal in removedValues)
             {
-                refiendOutPut = refiendOutPut + currVal + "; ";
+                removed = removed + currVal + "; ";
             }
 
-            return new Tuple<string, string>(output, refiendOutPut);
+            return new Tuple<string, string>(added, removed);
         }
 
         public void WriteQueryToLogFile(string strQuery)
@@ -1137,8 +1135,8 @@ namespace ExchBGCS
                                 foreach (XmlNode commandletParamNode in subNode)
                                 {
                                     string paramName = commandletParamNode.Attributes[0].Value;
-                                    string paramVlaue = commandletParamNode.Attributes[1].Value;
-                                    auditDataResult.CommandletParameter.Add(paramName, paramVlaue);
+                                    string paramValue = commandletParamNode.Attributes[1].Value;
+                                    auditDataResult.CommandletParameter.Add(paramName, paramValue);
                                 }
                                 break;
                             case "Domain":
@@ -1161,7 +1159,7 @@ namespace ExchBGCS
             }
             catch (Exception ex)
             {
-                errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WtriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);
+                errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);
             }
         }
 
@@ -1445,7 +1443,6 @@ namespace ExchBGCS
                     foreach (AuditO365Result auditDataResult in auditData.AuditData)
                     {
                         XmlNode nodeChild = doc.CreateElement("AuditInfo");
-                        string commandletParameter = string.Empty;
 
 
                         XmlNode domainNode = doc.CreateElement("Domain");
@@ -1589,7 +1586,6 @@ namespace ExchBGCS
 
                         foreach (var auditDataResult in auditData.AuditData)
                         {
-                            string failedReason = string.Empty;
                             try
                             {
                                 if (InsertDataToSqlMBA(sqlConn, auditDataResult, auditData.SourceDomainInfo))
