@@ -29,6 +29,12 @@ namespace ExchBGCS.Tests
             Assert.Equal("alice;bob", owners.CommandletParameter["Owners"]);
             AuditO365Result state = Assert.Single(done.AuditDataList, r => r.CmdletName == "Set-TransportRule" && r.CommandletParameter.ContainsKey("State"));
             Assert.Equal("Disabled", state.Operation);
+            Assert.False(state.SkipRecord);
+            // the rule's second change, made in the same second as the first, is marked as a possible repeat
+            AuditO365Result senders = Assert.Single(done.AuditDataList, r => r.CommandletParameter.ContainsKey("Apply This Rule If Sender Address Includes"));
+            Assert.Equal("invoice", senders.CommandletParameter["Apply This Rule If Sender Address Includes"]);
+            Assert.True(senders.SkipRecord);
+            Assert.Contains("Mark As Spam(NDR Backscatter)", Assert.Single(done.AuditDataList, r => r.CmdletName == "Set-HostedContentFilterPolicy").CommandletParameter.Keys);
             Assert.DoesNotContain(done.AuditDataList, r => r.Identity == "Carol Clerk");   // system's own change
 
             string dump = Assert.Single(Directory.GetFiles(AuditHarness.DumpFolder(Office365StandIn.Domain, "DT_INST_FAILD"), "*.xml"));
@@ -79,7 +85,7 @@ namespace ExchBGCS.Tests
         }
 
         [Fact]
-        public void WrongSecretEndsTheAuditUnsuccessfully()
+        public void AWrongOrMissingSecretEndsTheAuditUnsuccessfully()
         {
             Office365StandIn.EnsureStarted();
             TokenCache.DefaultShared.Clear();
@@ -88,6 +94,15 @@ namespace ExchBGCS.Tests
             ExchangeAuditFinishEventArgs done = Assert.Single(harness.Admin);
             Assert.False(done.Success);
             Assert.Contains("AADSTS7000215", done.ErrorString);
+
+            // with no secret at all the audit does not start
+            const string domain = "fabrikam-selected.onmicrosoft.com";
+            AuditHarness.Reset(domain);
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Common.RegistryDefaultExchDomainsList + "\\" + domain + "\\AG_COMM").Close();
+            AuditHarness missing = new AuditHarness();
+            missing.Run(Office365StandIn.DomainInfo(domain, secret: null));
+            Assert.Empty(missing.Admin);
+            Assert.Equal("Connection failed reason : domain name or client id or secret key value empty", SqlServerStandIn.RegistryValue(domain, "AG_COMM", "AG_COMM_FAILED"));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace ExchBGCS.Tests
         public void AllMailboxesKeepBothSourcesAndOnlyAuditedOperations()
         {
             List<AuditO365Result> data = Audit(Office365StandIn.Domain, MailboxesToAuditSelectionRule.AllMailboxes);
-            Assert.Equal(new[] { "HardDelete Alice Admin", "MoveToDeletedItems Carol Clerk", "SendAs Bob Builder", "Update Alice Admin", "Update Bob Builder" }, Subjects(data));
+            Assert.Equal(new[] { "HardDelete Alice Admin", "Move bob@fabrikam.onmicrosoft.com", "MoveToDeletedItems Carol Clerk", "SendAs Bob Builder", "Update Alice Admin", "Update Bob Builder" }, Subjects(data));
 
             AuditO365Result update = data.Single(r => r.Operation == "Update" && r.ActionPerformedOn == "Alice Admin");
             Assert.Equal("Bob Builder", update.ActionPerformedBy);
@@ -51,6 +51,8 @@ namespace ExchBGCS.Tests
             Assert.Contains("Subject : Quarterly budget", delete.What);
             Assert.Equal("Admin", delete.LogonType);
             Assert.Equal("outlook.exe", data.Single(r => r.Operation == "MoveToDeletedItems").ToolUsed);
+            // the move came first without its user and then whole: it is kept, on the mailbox it went to, from the folder of its item
+            Assert.Equal("\\Archive", data.Single(r => r.Operation == "Move").FolderPath);
             Assert.NotEmpty(System.IO.Directory.GetFiles(AuditHarness.DumpFolder(Office365StandIn.Domain, "DT_INST_FAILD_MBA"), "*.xml"));
 
             // a second run finds the same records again, and leaves them out
@@ -78,6 +80,30 @@ namespace ExchBGCS.Tests
         }
 
         [Fact]
+        public void ARecordAtTheLastRunsTimeIsMarkedToSkipWhateverTheCulture()
+        {
+            Office365StandIn.EnsureStarted();
+            AuditHarness.Reset(Office365StandIn.Domain);
+            SourceDomainInfo info = Office365StandIn.DomainInfo();
+            info.EndDate = "12/09/2026 09:35:00";
+            new AuditHarness().Run(info);   // ends with the record of 09:30
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                AuditHarness harness = new AuditHarness();
+                harness.Run(Office365StandIn.DomainInfo());
+                List<AuditO365Result> data = harness.Mailbox.First().AuditDataListMBA;
+                Assert.True(data.Single(r => r.ActionPerformedOn == "Carol Clerk").SkipRecord);
+                Assert.False(data.Single(r => r.ActionPerformedOn == "Bob Builder").SkipRecord);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void SelectedOnlyKeepsTheSelectedMailboxes()
         {
             List<AuditO365Result> data = Audit("fabrikam-selected.onmicrosoft.com", MailboxesToAuditSelectionRule.SelectedOnly, "alice@fabrikam.onmicrosoft.com", "");
@@ -88,7 +114,7 @@ namespace ExchBGCS.Tests
         public void AllButExcludingSelectedLeavesTheSelectedMailboxesOut()
         {
             List<AuditO365Result> data = Audit("fabrikam-excluding.onmicrosoft.com", MailboxesToAuditSelectionRule.AllButExcludingSelected, "alice@fabrikam.onmicrosoft.com");
-            Assert.Equal(new[] { "MoveToDeletedItems Carol Clerk", "SendAs Bob Builder", "Update Bob Builder" }, Subjects(data));
+            Assert.Equal(new[] { "Move bob@fabrikam.onmicrosoft.com", "MoveToDeletedItems Carol Clerk", "SendAs Bob Builder", "Update Bob Builder" }, Subjects(data));
         }
     }
 }

@@ -38,10 +38,6 @@ namespace ExchBGCS
                             {
                                 continue;
                             }
-                            else
-                            {
-                                objCSqlLiteHandler.SetProcessedTrue(strId);
-                            }
 
                             // Recordtype - 1 is ExchangeAdmin
                             // Recordtype - 2 and 3 are mailbox item records
@@ -167,7 +163,7 @@ namespace ExchBGCS
                                             strMailboxResolvedOwnerName = log.MailboxResolvedOwnerName;
                                         }
 
-                                        if (log.strDestMailboxOwnerUPN != null)
+                                        if (log.DestMailboxOwnerUPN != null)
                                         {
                                             strMailboxResolvedOwnerName = strDestMailboxOwnerUPN;
                                         }
@@ -187,7 +183,7 @@ namespace ExchBGCS
                                                 string strAttachments = oAffectedItem.Attachments;
                                                 if (oAffectedItem.ParentFolder != null)
                                                 {
-                                                    string strFolderPath = oAffectedItem.ParentFolder.Path;
+                                                    strFolderPathName = oAffectedItem.ParentFolder.Path;
                                                 }
 
                                                 if (strSourceItemSubjectsList == "")
@@ -247,6 +243,8 @@ namespace ExchBGCS
                                     }
                                 }
                             }
+                            // only a record that was read through is marked, so that one that failed is read again
+                            objCSqlLiteHandler.SetProcessedTrue(strId);
                         }
                         catch (Exception oException)
                         {

@@ -24,7 +24,7 @@ namespace ExchBGCS
             try
             {
                 m_errorAndLog.WriteErrorLogs(m_sourceDomainInfo.DomainName, "In main try block in AuditExchangeOffice365()");
-                if (m_sourceDomainInfo.DomainName == null && m_sourceDomainInfo.ClientID == null && m_sourceDomainInfo.SecretKey ==null)
+                if (m_sourceDomainInfo.DomainName == null || m_sourceDomainInfo.ClientID == null || m_sourceDomainInfo.SecretKey ==null)
                 {
                     m_errorAndLog.WriteLogToRegistry("AG_COMM", m_sourceDomainInfo.DomainName, "AG_COMM_FAILED", "Connection failed reason : domain name or client id or secret key value empty");
                     return;
@@ -109,6 +109,7 @@ namespace ExchBGCS
                                 {
                                     objAuditResult.SkipRecord = true;
                                 }
+                                lastWhen = objAuditResult.When;
 
                                 objAuditResult.CommandletParameter = new Dictionary<string, string>();
 

@@ -981,7 +981,7 @@ namespace ExchBGCS
                     }
                 case "MarkAsSpamNdrBackscatter":
                     {
-                        strs[0] = "Increase Spam Score(Numeric Ip Address in URL)";
+                        strs[0] = "Mark As Spam(NDR Backscatter)";
                         break;
                     }
                 case "IncreaseScoreWithRedirectToOtherPort":
@@ -1086,7 +1086,7 @@ namespace ExchBGCS
                     }
                 case "FromAddressContainsWords":
                     {
-                        strs[0] = "";
+                        strs[0] = "Apply This Rule If Sender Address Includes";
                         break;
                     }
                 case "Apply This Rule If Sender Address Includes":

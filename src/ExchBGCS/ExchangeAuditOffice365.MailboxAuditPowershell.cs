@@ -193,6 +193,7 @@ namespace ExchBGCS
                     }
                     catch (Exception ex)
                     {
+                        connectionsuccess = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + " reason : " + ex.Message;
                         m_errorAndLog.WriteLog(LogType.Error, MethodBase.GetCurrentMethod().DeclaringType.Name, "MailboxAccessAudit", DateTime.Now, ex.Message, ex.StackTrace);
                         m_errorAndLog.WriteLogToRegistryMBA("AG_COMM", m_sourceDomainInfo.DomainName, "AG_COMM", connectionsuccess);
                         m_errorAndLog.WriteLogToRegistryMBA("MAA_COMM", m_sourceDomainInfo.DomainName, "MBAAG_COMM", connectionsuccess);
@@ -233,16 +234,16 @@ namespace ExchBGCS
                             aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();
                             aoResult.ActionPerformedBy = ((auditLogObject.Properties["LogonUserDisplayName"]).Value).ToString();
                             aoResult.Operation = ((auditLogObject.Properties["Operation"]).Value).ToString();
-                            aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss");
+                            aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                             aoResult.LogonType = ((auditLogObject.Properties["LogonType"]).Value).ToString();
                             aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value)?.ToString();
                             aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value)?.ToString();
                             aoResult.DomainName = m_sourceDomainInfo.DomainName;
 
                             string user_UPN = "null";
-                            if (((auditLogObject.Properties["MailboxOwnerUPN"]).Value) != null && ((auditLogObject.Properties["SourceItemSubjectsList"]).Value) != null)
+                            if (((auditLogObject.Properties["MailboxOwnerUPN"]).Value) != null)
                             {
-                                aoResult.SourceItemSubject = ((auditLogObject.Properties["SourceItemSubjectsList"]).Value).ToString();
+                                user_UPN = ((auditLogObject.Properties["MailboxOwnerUPN"]).Value).ToString();
 
                             }
                             if (((auditLogObject.Properties["SourceItemSubjectsList"]).Value) == null)
@@ -345,7 +346,7 @@ namespace ExchBGCS
                                 aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();
                                 aoResult.ActionPerformedBy = ((auditLogObject.Properties["LogonUserDisplayName"]).Value).ToString();
                                 aoResult.Operation = ((auditLogObject.Properties["Operation"]).Value).ToString();
-                                aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss");
+                                aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                                 aoResult.LogonType = ((auditLogObject.Properties["LogonType"]).Value).ToString();
                                 aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value)?.ToString();
                                 aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value)?.ToString();
@@ -454,7 +455,7 @@ namespace ExchBGCS
                                 aoResult.ActionPerformedOn = ((auditLogObject.Properties["MailboxResolvedOwnerName"]).Value).ToString();
                                 aoResult.ActionPerformedBy = ((auditLogObject.Properties["LogonUserDisplayName"]).Value).ToString();
                                 aoResult.Operation = ((auditLogObject.Properties["Operation"]).Value).ToString();
-                                aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss");
+                                aoResult.When = DateTime.Parse(((auditLogObject.Properties["LastAccessed"]).Value).ToString()).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                                 aoResult.LogonType = ((auditLogObject.Properties["LogonType"]).Value).ToString();
                                 aoResult.From = ((auditLogObject.Properties["ClientIPAddress"]).Value)?.ToString();
                                 aoResult.ToolUsed = ((auditLogObject.Properties["ClientInfoString"]).Value)?.ToString();
