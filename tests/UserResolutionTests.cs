@@ -26,6 +26,14 @@ namespace ExchBGCS.Tests
             {
                 cache.CloseDatabase();
             }
+
+            // a sign-in that fails is logged
+            Microsoft.IdentityModel.Clients.ActiveDirectory.TokenCache.DefaultShared.Clear();
+            ErrorAndLog log = new ErrorAndLog(System.DateTime.Now, true);
+            ExchangeAuditOffice365.CSqlLiteHandlerResolveUserId refusedCache = new ExchangeAuditOffice365.CSqlLiteHandlerResolveUserId("refused-" + tenant);
+            new ExchangeAuditOffice365.CWebHook { m_errorAndLog = log }.FillAllUserInformation(Office365StandIn.Domain, Office365StandIn.ClientId, "not-the-secret", ref refusedCache);
+            refusedCache.CloseDatabase();
+            Assert.Contains("FillAllUserInformation", File.ReadAllText(log.CurrentLogFilePath));
         }
     }
 }

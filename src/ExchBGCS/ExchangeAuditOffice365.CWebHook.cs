@@ -102,6 +102,7 @@ namespace ExchBGCS
                                 }
                                 catch (Exception Ex)
                                 {
+                                    m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "FillAllUserInformation", DateTime.Now, Ex.Message, Ex.StackTrace);
                                 }
                             }
 
@@ -113,6 +114,7 @@ namespace ExchBGCS
                 }
                 catch (Exception Ex)
                 {
+                    m_errorAndLog.WriteLog(LogType.Error, "ExchangeAuditOffice365", "FillAllUserInformation", DateTime.Now, Ex.Message, Ex.StackTrace);
                 }
             }
             
@@ -226,9 +228,9 @@ namespace ExchBGCS
                         if (m_objSQLite != null)
                         {
 
-                            SQLiteCommand cmd = new SQLiteCommand("select date_inserted from PROCESSED_RECORD where m_record_ID = @m_record_ID LIMIT 1", m_objSQLite);
+                            using SQLiteCommand cmd = new SQLiteCommand("select date_inserted from PROCESSED_RECORD where m_record_ID = @m_record_ID LIMIT 1", m_objSQLite);
                             cmd.Parameters.AddWithValue("@m_record_ID", strcontentId);
-                            SQLiteDataReader r = cmd.ExecuteReader();
+                            using SQLiteDataReader r = cmd.ExecuteReader();
 
                             if (r.HasRows)
                             {

@@ -436,10 +436,10 @@ namespace ExchBGCS
                     if (m_objSQLite != null)
                     {
 
-                        System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand("select USR_P_NAME from USER_INFO where SID_INFO = @strcontentId LIMIT 1", m_objSQLite);
+                        using System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand("select USR_P_NAME from USER_INFO where SID_INFO = @strcontentId LIMIT 1", m_objSQLite);
                         command.Parameters.AddWithValue("@strcontentId", strcontentId);
 
-                        System.Data.SQLite.SQLiteDataReader sqlReader = command.ExecuteReader();
+                        using System.Data.SQLite.SQLiteDataReader sqlReader = command.ExecuteReader();
 
                         if (sqlReader.HasRows)
                         {
