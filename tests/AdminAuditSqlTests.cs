@@ -72,6 +72,22 @@ namespace ExchBGCS.Tests
         }
 
         [Fact]
+        public void OldValuesAreThoseOfTheSameObject()
+        {
+            const string domain = "sql-old.onmicrosoft.com", database = "AuditOld";
+            SourceDomainInfo info = SqlServerStandIn.DomainInfo(domain, database);
+            AuditO365Result team = Change("Set-DistributionGroup", "Distribution Group", "Sales", Ago(0.2), "Office", "Paris");
+            team.ObjectPath = "Sales Team";
+            Store(info, team, Change("Set-Mailbox", "Mailbox", "Pat O'Brien", Ago(0.2), "Office", "Dublin"));
+
+            info.BackupDumpFilePath = Path.Combine(Path.GetDirectoryName(info.BackupDumpFilePath), "second.xml");
+            Store(info, Change("Set-DistributionGroup", "Distribution Group", "Sales", Ago(0.1), "Office", "London"),
+                Change("Set-Mailbox", "Mailbox", "Pat O'Brien", Ago(0.1), "Office", "Cork"));
+            Assert.Contains("Old Value: N/A", SqlServerStandIn.Rows(database, "SELECT LWhat FROM VK_LEP_EXCH_AUDIT WHERE LWhat LIKE '%London%'").Single()[0]);
+            Assert.Contains("Old Value: Dublin", SqlServerStandIn.Rows(database, "SELECT LWhat FROM VK_LEP_EXCH_AUDIT WHERE LWhat LIKE '%Cork%'").Single()[0]);
+        }
+
+        [Fact]
         public void WrongPasswordKeepsTheDumpAndSaysWhy()
         {
             const string domain = "sql-password.onmicrosoft.com";

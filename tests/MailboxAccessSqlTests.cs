@@ -42,6 +42,23 @@ namespace ExchBGCS.Tests
         }
 
         [Fact]
+        public void WrongPasswordKeepsTheDumpAndSaysWhyInTheMailboxStatus()
+        {
+            const string domain = "sql-mba-password.onmicrosoft.com";
+            SourceDomainInfo info = SqlServerStandIn.DomainInfo(domain, "AuditMailboxPassword", "not-the-password");
+            ErrorAndLog log = new ErrorAndLog(DateTime.Now, false);
+            using (SqlUtility sql = new SqlUtility())
+            {
+                sql.AddDataToXMLFileMBA(new AuditFinishData { AuditData = new[] { Access("Alice Admin", "HardDelete", 0.1) }.ToList(), SourceDomainInfo = info }, log);
+                sql.WriteXmlToSqlMBA(info, log);
+            }
+            Assert.True(File.Exists(info.BackupDumpFilePath));
+            string status = SqlServerStandIn.RegistryValue(domain, "MBAChanges", "DT_INST_MBA");
+            Assert.StartsWith("Connection Failed on : ", status);
+            Assert.Contains("Login failed for user 'sa'.", status);
+        }
+
+        [Fact]
         public void ARecordThatFailsIsKeptInTheDump()
         {
             const string domain = "sql-mba-baddate.onmicrosoft.com", database = "AuditMailboxBadDate";

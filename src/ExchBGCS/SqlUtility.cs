@@ -425,14 +425,14 @@ namespace ExchBGCS
                 string modifyType = auditDataResult.ModifyType;
                 string identity = auditDataResult.Identity;
                 string what = string.Empty;
-                string selectQueryForOld = "Select LAttribute, LValue from  VK_LEP_EXCH_AUDIT_OLD where ( (LDomain = @LDomain) and ( LIdentity = @LIdentity) and ((LObjectClass = @LObjectClass)) and (LObjectPath like N'%' + @LObjectPath + N'%'))";
+                string selectQueryForOld = "Select LAttribute, LValue from  VK_LEP_EXCH_AUDIT_OLD where ( (LDomain = @LDomain) and ( LIdentity = @LIdentity) and ((LObjectClass = @LObjectClass)) and (LObjectPath = @LObjectPath))";
                 DataTable dt = new DataTable();
                 SqlDataAdapter da;
                 da = new SqlDataAdapter(selectQueryForOld, sqlConn);
                 AddParameter(da.SelectCommand, "@LDomain", domainName);
-                AddParameter(da.SelectCommand, "@LIdentity", identity);
+                AddParameter(da.SelectCommand, "@LIdentity", identity.Replace("'", "`"));
                 AddParameter(da.SelectCommand, "@LObjectClass", objectClass);
-                AddParameter(da.SelectCommand, "@LObjectPath", objectPath);
+                AddParameter(da.SelectCommand, "@LObjectPath", objectPath.Replace("'", "`"));
                 da.Fill(dt);
                 List<WhatFieldCandidate> objWhatFieldCandidates = new List<WhatFieldCandidate>();
                 Tuple<string, string> memberCaseStringItem = null;
@@ -1623,7 +1623,7 @@ namespace ExchBGCS
 
                     string day = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
                     string message = "Connection Failed on : " + day + " \n Reason : " + errorMessage;
-                    errorAndLog.WriteLogToRegistryMBA("Changes", sourceDomainInfo.DomainName, "DT_INST", message);
+                    errorAndLog.WriteLogToRegistryMBA("MBAChanges", sourceDomainInfo.DomainName, "DT_INST_MBA", message);
                     errorAndLog.WriteLogToRegistryMBA("Changes", sourceDomainInfo.DomainName, "DT_INST", message);
                 }
             }
