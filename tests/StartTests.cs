@@ -44,5 +44,27 @@ namespace ExchBGCS.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ThreadCountAndIntervalThatAreNoNumberKeepTheirDefaults()
+        {
+            string suite = Common.RegistryDefaultExchDomainsList.Replace("\\ExchOnlineDomainsList", "");
+            using (Microsoft.Win32.RegistryKey threads = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(suite + "\\TOTAL_THREADS"))
+                threads.SetValue("TOTAL_THREADS", "two");
+            using (Microsoft.Win32.RegistryKey domains = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Common.RegistryDefaultExchDomainsList))
+                domains.SetValue("m_strTimeIntervel", "five");
+            try
+            {
+                ErrorAndLog log = new ErrorAndLog(DateTime.Now, false);
+                Assert.Equal(2, RegistryUtility.GetMaxThreadCount(log));
+                Assert.Equal(5, RegistryUtility.GetWaitInterval(log));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(suite + "\\TOTAL_THREADS", false);
+                using (Microsoft.Win32.RegistryKey domains = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Common.RegistryDefaultExchDomainsList))
+                    domains.DeleteValue("m_strTimeIntervel", false);
+            }
+        }
     }
 }

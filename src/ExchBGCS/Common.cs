@@ -59,7 +59,7 @@ namespace ExchBGCS
                 return true;
             }
             catch (Exception) { }
-            return true;
+            return false;
         }
 
         public static string ReadStatusFromRegistry(string strKeyName)

@@ -54,7 +54,7 @@ namespace ExchBGCS
                 {
                     if (key.GetValueNames().Contains("TOTAL_THREADS"))
                     {
-                        int.TryParse(key.GetValue("TOTAL_THREADS", null).ToString(), out nMaxThread);
+                        nMaxThread = int.TryParse(key.GetValue("TOTAL_THREADS", null).ToString(), out int threadCount) ? threadCount : nMaxThread;
                     }
                 }
             }
@@ -76,7 +76,7 @@ namespace ExchBGCS
                 string strSubKey = Common.RegistryDefaultExchDomainsList;
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(strSubKey))
                 {
-                   int.TryParse(key.GetValue("m_strTimeIntervel", null).ToString(), out waitIntervalMinutes);
+                   waitIntervalMinutes = int.TryParse(key.GetValue("m_strTimeIntervel", null).ToString(), out int minutes) ? minutes : waitIntervalMinutes;
                 }
             }
             catch (Exception exe)
